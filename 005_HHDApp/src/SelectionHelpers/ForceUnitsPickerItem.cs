@@ -1,0 +1,39 @@
+using LorsaLio.Controls;
+
+namespace HHDApp.SelectionHelpers
+{
+    /// <summary>
+    /// Picker entry for force units. Any two placeholders are equal to each other.
+    /// </summary>
+    public class ForceUnitsPickerItem : PickerItemBase
+    {
+        public ForceUnitsPickerItem(bool isListPlaceholder, ForceUnitsEnum forceUnits)
+            : base(isListPlaceholder)
+        {
+            ForceUnits = forceUnits;
+        }
+
+        public ForceUnitsEnum ForceUnits { get; }
+
+        public override string ToString()
+        {
+            return ForceUnitsEnumHelper.GetHumanReadableStringForForceUnits(ForceUnits);
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (obj is ForceUnitsPickerItem item)
+            {
+                // For a non-placeholder, only the unit is compared.
+                return IsListPlaceholder ? item.IsListPlaceholder : ForceUnits == item.ForceUnits;
+            }
+
+            return false;
+        }
+
+        public override int GetHashCode()
+        {
+            return (int)ForceUnits;
+        }
+    }
+}

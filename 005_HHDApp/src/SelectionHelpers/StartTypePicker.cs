@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Linq;
+
+using LorsaLio.Controls;
+
+namespace HHDApp.SelectionHelpers
+{
+    /// <summary>
+    /// Maps start types to the strings stored in the database and to display text.
+    /// </summary>
+    public class StartTypeEnumHelper
+    {
+        private static readonly Dictionary<StartTypeEnum, string> StartTypeDictionary = new Dictionary<StartTypeEnum, string>()
+                                                                                      {
+                                                                                          {
+                                                                                              StartTypeEnum.ForceThreshold, "ForceThreshold"
+                                                                                          },
+                                                                                          {
+                                                                                              StartTypeEnum.TimeDelay, "TimeDelay"
+                                                                                          },
+                                                                                          {
+                                                                                              StartTypeEnum.NotSelected, "NotSelected"
+                                                                                          }
+                                                                                      };
+
+        /// <summary>
+        /// Throws KeyNotFoundException for any enum value not listed in the dictionary.
+        /// </summary>
+        public static string GetDatabaseStringForStartType(StartTypeEnum startType) => StartTypeDictionary[startType];
+        /// <summary>
+        /// Reverse lookup by stored value. An unmatched or null string does not throw; it yields
+        /// default(StartTypeEnum), the enum's zero value.
+        /// </summary>
+        public static StartTypeEnum GetStartTypeForDatabaseString(string startTypeString) => StartTypeDictionary.FirstOrDefault(x => x.Value == startTypeString).Key;
+
+        public static string GetHumanReadableStringForStartType(StartTypeEnum startType)
+        {
+            switch (startType)
+            {
+                case StartTypeEnum.ForceThreshold:
+                    return "Force Threshold";
+                case StartTypeEnum.TimeDelay:
+                    return "Time Delay";
+                // Every value other than the two named ones, including NotSelected, shows as "Not
+                // Selected".
+                default:
+                    return "Not Selected";
+            }
+        }
+    }
+
+    public class StartTypePickerItem : PickerItemBase
+    {
+        public StartTypePickerItem(bool isListPlaceholder, StartTypeEnum startType) : base(isListPlaceholder) { StartType = startType; }
+
+        public StartTypeEnum StartType { get; }
+
+        /// <summary>
+        /// The placeholder flag does not change the text. The label always comes from StartType.
+        /// </summary>
+        public override string ToString() => StartTypeEnumHelper.GetHumanReadableStringForStartType(StartType);
+
+        public override bool Equals(object obj)
+        {
+            if (obj is StartTypePickerItem item)
+            {
+                // Any two placeholders are equal, whatever StartType each holds.
+                if (IsListPlaceholder)
+                {
+                    return item.IsListPlaceholder;
+                }
+
+                return StartType == item.StartType;
+            }
+
+            return false;
+        }
+
+        public override int GetHashCode() => (int)StartType;
+    }
+}

@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace HHDApp.Trial
+{
+    [XamlCompilation(XamlCompilationOptions.Skip)]
+    public partial class TrialGraphContentView : ContentView
+    {
+        /// <summary>
+        /// XAML compilation is skipped, so the layout is parsed at runtime.
+        /// </summary>
+        public TrialGraphContentView()
+        {
+            InitializeComponent();
+        }
+    }
+}

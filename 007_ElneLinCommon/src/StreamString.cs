@@ -1,0 +1,88 @@
+using System.IO;
+using System.Text;
+
+namespace ElneLin.Common
+{
+    /// <summary>
+    /// Read and write a string over a stream, i.e. NamedPipeStream.
+    /// </summary>
+    public class StreamString
+    {
+        private readonly Stream ioStream;
+        private readonly UnicodeEncoding streamEncoding;
+        private readonly int myStringLengthBytes;
+        private readonly int myStringMaxLength;
+
+        public enum StreamStringMaxLengths : int
+        {
+            Bits8,
+            Bits16,
+            Bits24
+        }
+
+        public StreamString(Stream ioStream, StreamStringMaxLengths stringLengthBytes = StreamStringMaxLengths.Bits16)
+        {
+            this.ioStream = ioStream;
+            streamEncoding = new UnicodeEncoding();
+
+            //Decide how many bytes to use to send strings
+            switch(stringLengthBytes)
+            {
+                case StreamStringMaxLengths.Bits8:
+                    myStringLengthBytes = 1;
+                    myStringMaxLength = 255;
+                    break;
+                case StreamStringMaxLengths.Bits16:
+                    myStringLengthBytes = 2;
+                    myStringMaxLength = 65535;
+                    break;
+                case StreamStringMaxLengths.Bits24:
+                    myStringLengthBytes = 3;
+                    myStringMaxLength = 16777215;
+                    break;
+                default:
+                    throw new System.ArgumentException("Unhandled input value.", nameof(stringLengthBytes));
+            }
+
+        }
+
+        public int MaxLength => myStringMaxLength;
+
+        public string ReadString()
+        {
+            //Get the length prefix bytes to determine string length
+            int stringLength = 0;
+            for (int bStop = myStringLengthBytes - 1; bStop >= 0; bStop--)
+            {
+                //masking and then shifting each byte as it was received is much less complex than keeping track of ONLY the least significant byte each time and subsequent position shifts
+                //thanks C, parsing raw bytes is always fun
+                stringLength |= (ioStream.ReadByte() & 0xFF) << (8 * bStop);
+            }
+
+            //Read string using the received length
+            byte[] inBuffer = new byte[stringLength];
+            var read = ioStream.Read(inBuffer, 0, stringLength);
+            return streamEncoding.GetString(inBuffer);
+
+        }
+
+        public int WriteString(string outString)
+        {
+            byte[] outBuffer = streamEncoding.GetBytes(outString);
+            int sendablePrefixLength = Functions.MinOf(outBuffer.Length, myStringMaxLength);
+            //Send length as the configured number of prefix bytes
+            for (int bStop = myStringLengthBytes - 1; bStop >= 0; bStop--)
+            {
+                ioStream.WriteByte((byte)((sendablePrefixLength >> (8 * bStop)) & 0xFF));
+            }
+
+            //Send actual outString
+            ioStream.Write(outBuffer, 0, sendablePrefixLength);
+            ioStream.Flush();
+
+            //Return total bytes sent to server, string + length prefix
+            return sendablePrefixLength + myStringLengthBytes;
+        }
+
+    }
+}
