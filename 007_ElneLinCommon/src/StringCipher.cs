@@ -66,11 +66,11 @@ namespace ElneLin.Common
                         using (MemoryStream memoryStream = new MemoryStream(encryptedBytes))
                         {
                             using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
+                            using (MemoryStream plainStream = new MemoryStream())
                             {
-                                byte[] plainBytes = new byte[encryptedBytes.Length];
-                                int decryptedByteCount = cryptoStream.Read(plainBytes, 0, plainBytes.Length);
+                                cryptoStream.CopyTo(plainStream);
 
-                                return Encoding.UTF8.GetString(plainBytes, 0, decryptedByteCount);
+                                return Encoding.UTF8.GetString(plainStream.ToArray());
                             }
                         }
                     }

@@ -1,4 +1,4 @@
-using LicContactSupport.SubmissionObject;
+using static LicContactSupport.SubmissionObject;
 using System.Collections.Generic;
 
 namespace LorsaLio.ContactSupport

@@ -9,7 +9,7 @@ namespace LorsaLio.Controls
 	/// Picker whose font size and margin are set through RelativeControlHelper and
 	/// RelativeThickness.
 	/// </summary>
-	public class CustomPicker : Picker
+	public class CustomPicker : Xamarin.Forms.Picker
 	{
 		public CustomPicker()
 		{

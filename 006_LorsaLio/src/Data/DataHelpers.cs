@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace LorsaLio.Data
 {
-    public partial class DataHelpers
+    public static partial class DataHelpers
     {
         /// <summary>
         /// Cached once, set by ConnectionAsync and reset by ClearConnection and DeleteDatabase; the
@@ -94,6 +94,14 @@ namespace LorsaLio.Data
             return null;
         }
 
+        /// <summary>
+        /// Local time of a Unix timestamp, the inverse of ConvertToUnixTimestamp.
+        /// </summary>
+        public static DateTime ConvertFromUnixTimestamp(this Int32 timestamp)
+        {
+            return Epoch.AddSeconds(timestamp).ToLocalTime();
+        }
+
         public static Int32? ConvertToUnixTimestamp(DateTime? date)
         {
             if (date.HasValue)
@@ -143,7 +151,7 @@ namespace LorsaLio.Data
         /// </summary>
         /// <returns>The int for bool.</returns>
         /// <param name="value">Value.</param>
-        public static Int32 IntForBool(Boolean value)
+        public static Int32 IntForBool(this Boolean value)
         {
             return value ? 1 : 0;
         }
@@ -153,7 +161,7 @@ namespace LorsaLio.Data
         /// </summary>
         /// <returns><c>true</c> if this instance bool for int the specified value; otherwise, <c>false</c>.</returns>
         /// <param name="value">If set to <c>true</c> value.</param>
-        public static Boolean BoolForInt(Int32 value)
+        public static Boolean BoolForInt(this Int32 value)
         {
             // Only exactly 1 reads as true, so 2 or -1 read as false.
             return value == 1 ? true : false;
