@@ -43,7 +43,7 @@ namespace HHDApp.Devices
 
 		public void PlayEndBeepSound()
 		{
-			ApplicationHelpers.PlaySound(SoundType.LowFrequencyBeeps);
+			ApplicationHelpers.PlaySound(SoundType.EndBeep);
 		}
 
 		public string AppName => "DynoData";

@@ -1,5 +1,3 @@
-using ElroRia.Common;
-using HHDApp.Constants;
 using HHDApp.SelectionHelpers;
 using LorsaLio.AppStructure;
 

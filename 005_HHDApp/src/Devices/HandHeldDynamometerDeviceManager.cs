@@ -74,7 +74,7 @@ namespace HHDApp.Devices
 			var storedDeviceModel = StoredDeviceRepository.Instance.RetrieveMostRecentDevice(DeviceTypeString);
 			if (storedDeviceModel != null)
 			{
-				var deviceVM = new HandHeldDynamometerViewModel(new MobileBluetoothDevice(storedDeviceModel.DeviceAddress, storedDeviceModel.DeviceSerialNumber),
+				var deviceVM = new HandHeldDynamometerViewModel(new MobileBluetoothDevice(storedDeviceModel.DeviceAddress, storedDeviceModel.DeviceSerialNumber, isPaired: true),
 					storedDeviceModel.Id);
 				SelectDeviceAndAddIfNecessary(deviceVM);
 			}

@@ -7,7 +7,7 @@ namespace HHDApp.SelectionHelpers
     /// Maps force units to the stored string and to labels. Kilopascals has no stored string, so
     /// GetDatabaseStringForForceUnits throws for it.
     /// </summary>
-    public class ForceUnitsEnumHelper
+    public static class ForceUnitsEnumHelper
     {
         private static readonly Dictionary<ForceUnitsEnum, string> ForceUnitsDictionary = new Dictionary<ForceUnitsEnum, string>()
         {
@@ -17,7 +17,7 @@ namespace HHDApp.SelectionHelpers
             { ForceUnitsEnum.NotSelected, "NotSelected" }
         };
 
-        public static string GetDatabaseStringForForceUnits(ForceUnitsEnum forceUnits)
+        public static string GetDatabaseStringForForceUnits(this ForceUnitsEnum forceUnits)
         {
             return ForceUnitsDictionary[forceUnits];
         }
@@ -49,7 +49,7 @@ namespace HHDApp.SelectionHelpers
             }
         }
 
-        public static string GetAbbreviationForForceUnits(ForceUnitsEnum forceUnits)
+        public static string GetAbbreviationForForceUnits(this ForceUnitsEnum forceUnits)
         {
             switch (forceUnits)
             {

@@ -6,13 +6,8 @@ namespace HHDApp.SelectionHelpers
     /// Force is stored in pounds. These factors convert pounds into each display unit; divide by
     /// them to go back.
     /// </summary>
-    public class ForceUnitsUtility
+    public static class ForceUnitsUtility
     {
-        public ForceUnitsUtility()
-        {
-
-        }
-
         public const double LbsToKg = 0.453592;
         public const double LbsToNewtons = 4.44822162825;
         public const double LbsToKilopascals = 45.865;
@@ -22,7 +17,7 @@ namespace HHDApp.SelectionHelpers
         /// lb gives 10.0 lbf, 4.5 kgf, 44 N and 459 kPa. Null comes back for null input or an
         /// unlisted unit.
         /// </summary>
-        public static double? GetRoundedForceInUnits(double? forceInPounds, ForceUnitsEnum forceUnits)
+        public static double? GetRoundedForceInUnits(this double? forceInPounds, ForceUnitsEnum forceUnits)
         {
             if (!forceInPounds.HasValue)
             {
@@ -115,7 +110,7 @@ namespace HHDApp.SelectionHelpers
             return GetForceInPoundsForDatabase(roundedFinalForce, forceUnits);
         }
 
-        public static string GetForceStringWithLabel(double forcePounds, ForceUnitsEnum forceUnits)
+        public static string GetForceStringWithLabel(this double forcePounds, ForceUnitsEnum forceUnits)
         {
             // A null result (unlisted unit) gives an empty number, leaving only the space and the
             // label.

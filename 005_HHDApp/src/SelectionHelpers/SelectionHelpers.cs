@@ -1,5 +1,4 @@
 using ElneLin.Common;
-using HHDApp.Constants;
 
 namespace HHDApp.SelectionHelpers
 {

@@ -8,7 +8,7 @@ namespace HHDApp.SelectionHelpers
     /// <summary>
     /// Maps start types to the strings stored in the database and to display text.
     /// </summary>
-    public class StartTypeEnumHelper
+    public static class StartTypeEnumHelper
     {
         private static readonly Dictionary<StartTypeEnum, string> StartTypeDictionary = new Dictionary<StartTypeEnum, string>()
                                                                                       {
@@ -31,7 +31,7 @@ namespace HHDApp.SelectionHelpers
         /// Reverse lookup by stored value. An unmatched or null string does not throw; it yields
         /// default(StartTypeEnum), the enum's zero value.
         /// </summary>
-        public static StartTypeEnum GetStartTypeForDatabaseString(string startTypeString) => StartTypeDictionary.FirstOrDefault(x => x.Value == startTypeString).Key;
+        public static StartTypeEnum GetStartTypeForDatabaseString(this string startTypeString) => StartTypeDictionary.FirstOrDefault(x => x.Value == startTypeString).Key;
 
         public static string GetHumanReadableStringForStartType(StartTypeEnum startType)
         {

@@ -134,7 +134,7 @@ namespace HHDApp.SettingSynchronizer
             StartTypeEnum hardwareStartType = StartTypeEnumHelper.GetStartTypeForDatabaseString(HardwareSetting.StartType);
 
             // Rows for a start type show if either side uses it, so a mismatch stays visible.
-            if ((appStartType == StartTypeEnum.ForceAchieved) || (hardwareStartType == StartTypeEnum.ForceAchieved))
+            if ((appStartType == StartTypeEnum.ForceThreshold) || (hardwareStartType == StartTypeEnum.ForceThreshold))
             {
                 CompareItems.Add(new SettingCompareItemViewModel("Start Force", appSetting.StartingForceString, hardwareSetting.StartingForceString));
                 CompareItems.Add(new SettingCompareItemViewModel("Auto Clear", appSetting.AutoClearString, hardwareSetting.AutoClearString));

@@ -2,7 +2,6 @@ using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
 using HHDApp.Devices.SettingInterpreters;
 using HHDApp.DranoNex;
-using HHDApp.DranoNex.Sensor_Stuff;
 using HHDApp.Pages;
 using OxyPlot;
 using Rg.Plugins.Popup.Extensions;
@@ -39,7 +38,7 @@ namespace HHDApp.SettingSynchronizer
                 {
                     try
                     {
-                        if (LorsaLio.ApplicationHelpers.CheckForMultiplePresses(nameof(SettingSynchronizerPage)))
+                        if (LorsaLio.ApplicationHelpers.CheckForMultiplePresses(nameof(SettingSynchronizerPopup)))
                         {
                             return;
                         }
@@ -69,7 +68,7 @@ namespace HHDApp.SettingSynchronizer
                     }
                     catch (Exception ex)
                     {
-                        if (!ApplicationHelpersLocal.HandleException(ex, showMessage: true))
+                        if (!ApplicationHelpersLocal.HandleException(ex, shouldCrashApp: true))
                         {
                             throw;
                         }
@@ -90,7 +89,7 @@ namespace HHDApp.SettingSynchronizer
                             return;
                         }
 
-                        if (LorsaLio.ApplicationHelpers.CheckForMultiplePresses(nameof(SettingSynchronizerPage)))
+                        if (LorsaLio.ApplicationHelpers.CheckForMultiplePresses(nameof(SettingSynchronizerPopup)))
                         {
                             return;
                         }
@@ -155,7 +154,7 @@ namespace HHDApp.SettingSynchronizer
                     }
                     catch (Exception ex)
                     {
-                        if (!ApplicationHelpersLocal.HandleException(ex, showMessage: true))
+                        if (!ApplicationHelpersLocal.HandleException(ex, shouldCrashApp: true))
                         {
                             throw;
                         }
@@ -167,7 +166,7 @@ namespace HHDApp.SettingSynchronizer
                 {
                     try
                     {
-                        if (LorsaLio.ApplicationHelpers.CheckForMultiplePresses(nameof(SettingSynchronizerPage)))
+                        if (LorsaLio.ApplicationHelpers.CheckForMultiplePresses(nameof(SettingSynchronizerPopup)))
                         {
                             return;
                         }
@@ -176,7 +175,7 @@ namespace HHDApp.SettingSynchronizer
                     }
                     catch (Exception ex)
                     {
-                        if (!ApplicationHelpersLocal.HandleException(ex, showMessage: true))
+                        if (!ApplicationHelpersLocal.HandleException(ex, shouldCrashApp: true))
                         {
                             throw;
                         }

@@ -3,6 +3,7 @@ using HHDApp.SelectionHelpers;
 using LorsaLio.AppStructure;
 using OxyPlot;
 using OxyPlot.Axes;
+using OxyPlot.Legends;
 using OxyPlot.Series;
 using System.Collections.Generic;
 using HHDApp.Database.Repositories;
@@ -65,12 +66,13 @@ namespace HHDApp.Trial
 
         private void InitializePlot(double testDuration)
         {
-            PlotModel newModel = new PlotModel
+            PlotModel newModel = new PlotModel();
+            newModel.Legends.Add(new Legend
             {
                 LegendOrientation = LegendOrientation.Horizontal,
                 LegendPlacement = LegendPlacement.Outside,
                 LegendPosition = LegendPosition.BottomCenter
-            };
+            });
 
             // The x-axis spans exactly the test duration, so points after it fall outside the
             // view.

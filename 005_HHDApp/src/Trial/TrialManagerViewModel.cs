@@ -382,7 +382,7 @@ namespace HHDApp.Trial
 
             if (AutoClear)
             {
-                this.TrialRunner.RunAutoTrial(usedSetting, appendNewData: false);
+                this.TrialRunner.RunAutoTrial(usedSetting, isFirstTrial: false);
             }
             else
             {
@@ -414,7 +414,7 @@ namespace HHDApp.Trial
             DynamometerButtonPressFunction = TrialManagerViewModel.HardwareButtonEmpty;
 
 			// no need to clear running (since only in running application) but need to get run trial going
-			TrialRunner.RunSingleTrial(usedSetting, echoFroceDisplayLabel:true);
+			TrialRunner.RunSingleTrial(usedSetting, usesDynamometerButtons:true);
 		}
 
 		/// <summary>

@@ -1,6 +1,7 @@
 using System;
 
 using LorsaLio;
+using LorsaLio.SoundPlayer;
 
 using HHDApp.Devices;
 
@@ -19,7 +20,7 @@ namespace HHDApp.Trial
         public TrialRunActualViewModel()
         {                                    
             // play sound to cancel out sound from shutter click.
-            ApplicationHelpers.PlaySound(SoundPlayer.SoundType.WaitingForValidReading);
+            ApplicationHelpers.PlaySound(SoundType.Initialize);
         }
 
         #endregion Constructors

@@ -6,6 +6,7 @@ using Xamarin.Forms;
 
 using LorsaLio;
 using LorsaLio.Data;
+using LorsaLio.SoundPlayer;
 
 using HHDApp.Devices;
 using HHDApp.Database.Models;
@@ -143,14 +144,14 @@ namespace HHDApp.Trial
 
             if (playEndBeep == true)
             {
-                PlaySound(SoundPlayer.SoundType.TimesUp);
+                PlaySound(SoundType.EndBeep);
             }
         }
 
         public void AbortUsesDynamometerButtonsTrial()
         {
             TrialRunning = false;
-            PlaySound(SoundPlayer.SoundType.TimesUp);
+            PlaySound(SoundType.EndBeep);
         }
 
         public void HandlePageDisappearing()
@@ -197,7 +198,7 @@ namespace HHDApp.Trial
 
             // Auto clear applies only to a force-threshold start and dynamometer buttons only to
             // other start types, so both are never on together.
-            if (StartType == StartTypeEnum.ForceAchieved)
+            if (StartType == StartTypeEnum.ForceThreshold)
             {
                 AutoClear = DataHelpers.BoolForInt(setting.AutoClear);
                 UsesDynamometerButtons = false;
@@ -296,7 +297,7 @@ namespace HHDApp.Trial
                         testTimeoutTime = testCompleteTime.AddSeconds(1);
                     }
                 }
-                else if (StartType == StartTypeEnum.ForceAchieved)
+                else if (StartType == StartTypeEnum.ForceThreshold)
                 {
                     // completes preparation if starting force requirement is achieved
                     if (forceValue >= StartForcePounds.Value)
@@ -352,7 +353,7 @@ namespace HHDApp.Trial
 
                         if (UsesMetronome == false)
                         {
-                            PlaySound(SoundPlayer.SoundType.TestStarted);
+                            PlaySound(SoundType.StartBeep);
                         }
                     }
 
@@ -408,7 +409,7 @@ namespace HHDApp.Trial
                 {
                     if (DateTime.Now > nextBeepTime)
                     {
-                        PlaySound(SoundPlayer.SoundType.TrialMetronome);
+                        PlaySound(SoundType.ShortBeep);
 
                         beepCounter++;
                         nextBeepTime = CalculateNextBeepTime();
@@ -492,7 +493,7 @@ namespace HHDApp.Trial
                 StopDeviceStream();
             }
 
-            PlaySound(SoundPlayer.SoundType.TimesUp);
+            PlaySound(SoundType.EndBeep);
             TrialFinished?.Invoke(this, EventArgs.Empty);
         }
 
@@ -501,7 +502,7 @@ namespace HHDApp.Trial
             ApplicationHelpers.NotifyUser(message, false, false);
         }
 
-        private void PlaySound(SoundPlayer.SoundType soundType)
+        private void PlaySound(SoundType soundType)
         {
             if (IsSimulated)
             {
@@ -533,7 +534,7 @@ namespace HHDApp.Trial
                     {
                         if (TrialRunning == true)
                         {
-                            if ((StartType == StartTypeEnum.ForceAchieved) && (validDataReceived == false))
+                            if ((StartType == StartTypeEnum.ForceThreshold) && (validDataReceived == false))
                             {
                                 App.Current.MainPage.DisplayAlert("Trial Timed Out", "Force threshold for starting trial not achieved.", "OK");
                             }

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using HHDApp.Pages.ResultsPage;
 using HHDApp.Pages.TrialResultPage;
 
 namespace HHDApp.ContentViews.ResultsList
@@ -89,7 +88,7 @@ namespace HHDApp.ContentViews.ResultsList
         /// </summary>
         private async void ShowResult()
         {
-            var viewModel = new TrialResultViewModel(SelectedResult.Result, rawData: null, editable: true);
+            var viewModel = new TrialResultViewModel(SelectedResult.Result, dataTables: null, requiresGraph: true);
             viewModel.DeleteRequested += DeleteRequested;
             var view = ViewFactory.CreatePage(viewModel);
             await this.Navigation.Push(view);
@@ -175,7 +174,7 @@ namespace HHDApp.ContentViews.ResultsList
             // Equal dates are allowed; only a start after the end is rejected, with a message.
             if (StartDate > EndDate)
             {
-                ApplicationHelpers.NotifyUser("End date cannot be before start date", operationSuccessful: false, okayToClear: false);
+                ApplicationHelpers.NotifyUser("End date cannot be before start date", longMessage: false, useSnackbarOnAndroid: false);
                 return;
             }
 

@@ -1,4 +1,4 @@
-using HHDApp.Cryptography;
+using ElneLin.Common;
 using HHDApp.Database.Models;
 using HHDApp.DranoNex;
 using LorsaLio.Data;
@@ -86,7 +86,7 @@ namespace HHDApp.Database.Repositories
         {
             PasswordSetting passwordSetting = RetrieveSetting();
 
-            return enteredPassword == Crypto.Decrypt(passwordSetting.EncryptedPassword, EncryptionPassword);
+            return enteredPassword == StringCipher.Decrypt(passwordSetting.EncryptedPassword, EncryptionPassword);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace HHDApp.Database.Repositories
             if (IsPasswordCorrect(enteredPassword))
             {
                 passwordSetting.PasswordProtectionEnabled = false.IntForBool();
-                passwordSetting.EncryptedPassword = Crypto.Encrypt(DefaultPassword, EncryptionPassword);
+                passwordSetting.EncryptedPassword = StringCipher.Encrypt(DefaultPassword, EncryptionPassword);
                 passwordSetting.Modified = DataHelpers.ConvertToUnixTimestamp(DateTime.Now);
                 Save(passwordSetting);
                 return true;
@@ -149,7 +149,7 @@ namespace HHDApp.Database.Repositories
         {
             PasswordSetting passwordSetting = RetrieveSetting();
 
-            string encryptedPassword = Crypto.Encrypt(unencryptedPassword, EncryptionPassword);
+            string encryptedPassword = StringCipher.Encrypt(unencryptedPassword, EncryptionPassword);
             passwordSetting.EncryptedPassword = encryptedPassword;
             passwordSetting.Modified = DataHelpers.ConvertToUnixTimestamp(DateTime.Now);
             Save(passwordSetting);
@@ -179,7 +179,7 @@ namespace HHDApp.Database.Repositories
         public string RetrievePasswordIfDefault()
         {
             PasswordSetting passwordSetting = RetrieveSetting();
-            var decrypted = Crypto.Decrypt(passwordSetting.EncryptedPassword, EncryptionPassword);
+            var decrypted = StringCipher.Decrypt(passwordSetting.EncryptedPassword, EncryptionPassword);
             return decrypted == DefaultPassword ? DefaultPassword : string.Empty;
         }
 
@@ -191,7 +191,7 @@ namespace HHDApp.Database.Repositories
         /// </returns>
         private string CreateDefaultEncryptedPassword()
         {
-            return Crypto.Encrypt(DefaultPassword, EncryptionPassword);
+            return StringCipher.Encrypt(DefaultPassword, EncryptionPassword);
         }
     }
 }

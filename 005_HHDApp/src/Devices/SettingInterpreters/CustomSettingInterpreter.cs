@@ -105,7 +105,7 @@ namespace HHDApp.Devices.SettingInterpreters
 			if (settingOption == null)
 			{
 				settingOption = new HHDSettingOption();
-				settingOption.Id = currentSettingNumber;
+				settingOption.SettingNumber = currentSettingNumber;
 			}
 
 			var startTypeEnum = StartTypeEnum.NotSelected;

@@ -14,7 +14,6 @@ using Xamarin.Forms;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
-using LorsaLio.Settings;
 using HHDApp.DranoNex;
 using HHDApp.Database;
 

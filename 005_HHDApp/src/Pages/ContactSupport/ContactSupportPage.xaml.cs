@@ -1,11 +1,6 @@
 using LorsaLio;
 using LorsaLio.AppStructure;
 using LorsaLio.ContactSupport;
-using LorsaLio.License;
-using LorsaLio.Security;
-using LorsaLio.Settings;
-using LicContactSupport.Common.ContactSupport.Models;
-using LicContactSupport.Common.ContactSupport.Responses;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -13,8 +13,8 @@ namespace HHDApp.Pages.DownloadTestsPage
     public class DownloadTestsViewModelFast : DownloadTestsViewModelBase
     {
         /// <summary>
-        /// Stays null until the first count or test arrives, so the timeout never starts counting
-        /// before the device answers.
+        /// Reset to null by each download and stays null until its first count or test arrives, so
+        /// the timeout never starts counting before the device answers.
         /// </summary>
         DateTime? lastResultReceived;
         #region Flags
@@ -30,6 +30,7 @@ namespace HHDApp.Pages.DownloadTestsPage
         {
             this.retrievalCompletedReceived = false;
             this.errorMessageDisplayed = false;
+            this.lastResultReceived = null;
             this.HHDDevice.RequestTestCountAndSavedTests();
             this.StartTimeoutTimer();
         }

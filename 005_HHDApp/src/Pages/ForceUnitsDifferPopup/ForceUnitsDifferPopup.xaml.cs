@@ -4,7 +4,7 @@ using Rg.Plugins.Popup.Pages;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static LorsaLio.SoundPlayer;
+using LorsaLio.SoundPlayer;
 
 namespace HHDApp.Pages.ForceUnitsDifferPopup
 {
@@ -43,7 +43,7 @@ namespace HHDApp.Pages.ForceUnitsDifferPopup
             CustomLabel cl = sender as CustomLabel;
             if (cl != null)
             {
-                ApplicationHelpers.PlaySound(SoundType.Click);
+                ApplicationHelpers.PlaySound(SoundType.InputClick);
                 cl.Opacity = .5;
                 Device.StartTimer(TimeSpan.FromMilliseconds(500), () =>
                 {

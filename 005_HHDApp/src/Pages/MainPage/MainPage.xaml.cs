@@ -9,7 +9,7 @@ using LorsaLio.Controls;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static LorsaLio.SoundPlayer;
+using LorsaLio.SoundPlayer;
 
 namespace HHDApp.Pages.MainPage
 {
@@ -52,7 +52,7 @@ namespace HHDApp.Pages.MainPage
             CustomGrid cg = sender as CustomGrid;
             if (cg != null)
             {
-                ApplicationHelpers.PlaySound(SoundType.Click);
+                ApplicationHelpers.PlaySound(SoundType.InputClick);
                 cg.Opacity = .5;
                 // The tapped grid stays at half opacity for 500 ms and then fades back over 250
                 // ms. Returning false stops the timer after one tick.

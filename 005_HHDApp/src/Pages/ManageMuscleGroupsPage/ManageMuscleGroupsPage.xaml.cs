@@ -1,10 +1,8 @@
 using System;
-using Daldaza.StatisticsCalculations;
 using ElneLin;
 using LorsaLio;
 using LorsaLio.AppStructure;
 using LorsaLio.Controls;
-using LorsaLio.Extensions;
 using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
 using HHDApp.DranoNex;

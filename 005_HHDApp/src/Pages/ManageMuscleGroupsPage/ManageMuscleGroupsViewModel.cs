@@ -134,7 +134,7 @@ namespace HHDApp.Pages.ManageMuscleGroupsPage
         {
             // First throws when no item is flagged as dragged, so the null check below never
             // catches that case.
-            var itemBeingDragged = muscleGroups.First(i => i.IsBeingDragged);
+            var itemBeingDragged = MuscleGroups.First(i => i.IsBeingDragged);
             MuscleGroupItemViewModel itemOver = item;
 
             if (itemBeingDragged == null || itemOver == null || itemBeingDragged == itemOver)

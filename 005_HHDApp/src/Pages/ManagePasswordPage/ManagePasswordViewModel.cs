@@ -209,11 +209,10 @@ namespace HHDApp.Pages.ManagePasswordPage
 				ApplicationHelpers.NotifyUser("Old Password Not Correct", false, false);
 				return;
 			}
-			// There is no return after this notice, so an empty new password still reaches the
-			// confirm check.
 			if (string.IsNullOrEmpty(EnterNewPassword))
 			{
 				ApplicationHelpers.NotifyUser("Please Enter New Password", false, false);
+				return;
 			}
 			if (string.IsNullOrEmpty(ConfirmNewPassword))
 			{

@@ -1,16 +1,13 @@
 using System;
-using Daldaza.StatisticsCalculations;
 using ElneLin;
 using LorsaLio;
 using LorsaLio.AppStructure;
 using LorsaLio.Controls;
-using LorsaLio.Extensions;
 using HHDApp.Controls.AutoCompleteHelpers;
 using HHDApp.ContentViews.ResultsList;
 using HHDApp.Database;
 using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
-using HHDApp.DialogPopups;
 using HHDApp.Export;
 using HHDApp.DranoNex;
 using HHDApp.Pages.RunTrialPage;

@@ -5,16 +5,13 @@ using ElneLin.Common;
 using LorsaLio;
 using LorsaLio.AppStructure;
 using LorsaLio.Controls;
-using LorsaLio.Extensions;
 using HHDApp.Controls.AutoCompleteHelpers;
-using HHDApp.Database.Context;
 using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
 using HHDApp.Devices;
 using HHDApp.DranoNex;
 using HHDApp.Pages.SettingPage;
 using HHDApp.SettingSynchronizer;
-using HHDApp.SQLiteOperations;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 

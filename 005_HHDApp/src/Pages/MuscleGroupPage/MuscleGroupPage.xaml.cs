@@ -4,12 +4,12 @@ using System.Linq;
 using System.Windows.Input;
 using LorsaLio;
 using LorsaLio.AppStructure;
-using LorsaLio.CustomUIElements.Entry;
 using LorsaLio.Data;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using HHDApp.Database.Repositories;
 using HHDApp.Database.Models;
+using HHDApp.DranoNex;
 
 namespace HHDApp.Pages.MuscleGroupPage
 {

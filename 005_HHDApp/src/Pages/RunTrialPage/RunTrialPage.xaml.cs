@@ -10,6 +10,7 @@ using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
 using HHDApp.Database.Repositories;
 using HHDApp.Database.Models;
+using HHDApp.DranoNex;
 using System.Windows.Input;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-using HHDApp.Database.Enums;
 using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
 using HHDApp.DranoNex;

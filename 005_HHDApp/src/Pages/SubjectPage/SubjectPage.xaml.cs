@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace HHDApp.Pages.SubjectPage
 {
-	[XamlFilePath("Pages\\SubjectPage\\SubjectPage.xaml")]
 	public partial class SubjectPage : NoNavigationContentPageHandleBackPress
 	{
 		/// <summary>

@@ -16,7 +16,6 @@ using LorsaLio.AppStructure;
 
 namespace HHDApp.Pages.SubjectResultsPage
 {
-	[XamlFilePath("Pages\\SubjectResultsPage\\SubjectResultsPage.xaml")]
 	public partial class SubjectResultsPage : NoNavigationContentPage
 	{
 		public SubjectResultsPage ()

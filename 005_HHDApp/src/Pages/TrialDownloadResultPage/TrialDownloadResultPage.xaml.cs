@@ -16,7 +16,6 @@ using ElneLin.Common;
 
 namespace HHDApp.Pages.TrialDownloadResultPage
 {
-	[XamlFilePath("Pages\\TrialDownloadResultPage\\TrialDownloadResultPage.xaml")]
 	public partial class TrialDownloadResultPage : NoNavigationContentPage
 	{
 		public TrialDownloadResultPage ()

@@ -15,7 +15,6 @@ using HHDApp.DranoNex;
 
 namespace HHDApp.Pages.TrialResultPage
 {
-	[XamlFilePath("Pages\\TrialResultPage\\TrialResultPage.xaml")]
 	public partial class TrialResultPage : NoNavigationContentPage
 	{
 		public TrialResultPage ()
