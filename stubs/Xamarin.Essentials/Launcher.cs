@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Essentials (its served build has no Android part): opening an address in
-// another app.
-using System;
+// another app, through a view intent to the stand-in Android.
 using System.Threading.Tasks;
+using Android.Content;
 
 namespace Xamarin.Essentials
 {
@@ -9,7 +9,9 @@ namespace Xamarin.Essentials
     {
         public static Task OpenAsync(string uri)
         {
-            Console.WriteLine("[Launcher] open " + uri);
+            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri));
+            intent.SetFlags(ActivityFlags.NewTask);
+            Android.App.Application.Context.StartActivity(intent);
             return Task.CompletedTask;
         }
     }
