@@ -1,7 +1,5 @@
 using Android.Content;
 using LorsaLio.Controls;
-using LorsaLio.Menu;
-using LorsaLio.Recordkeeping;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 

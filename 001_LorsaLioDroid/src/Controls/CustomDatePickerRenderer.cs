@@ -1,5 +1,4 @@
 using LorsaLio.Controls;
-using LorsaLio.Recordkeeping;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Graphics;

@@ -1,10 +1,8 @@
 using LorsaLio.Controls;
-using LorsaLio.Recordkeeping;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Graphics;
 using Android.Content.Res;
-using Android.Text.Method;
 using Android.Text;
 using Android.OS;
 using Android.Content;

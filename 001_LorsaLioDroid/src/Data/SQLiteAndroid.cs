@@ -34,7 +34,7 @@ namespace LorsaLio.Droid.Data
                 {
                     return StorageLocation.External;
                 }
-                return StorageLocation.Local;
+                return StorageLocation.Internal;
             }
         }
 

@@ -236,9 +236,9 @@ namespace LorsaLio.Droid.FileOperations
             string storageDirectory = GetAndCreateFilePath(location);
             string final = Path.Combine(storageDirectory, fileName);
 
-            // For Asset the path is in local storage, and the bundled asset is copied there on
+            // For ResourceOrAsset the path is in local storage, and the bundled asset is copied there on
             // first request.
-            if (location != StorageLocation.Asset)
+            if (location != StorageLocation.ResourceOrAsset)
             {
                 return final;
             }
@@ -247,7 +247,7 @@ namespace LorsaLio.Droid.FileOperations
         }
 
         /// <summary>
-        /// Local and Asset share the Personal folder. Only the parent of a missing path is created,
+        /// Internal and ResourceOrAsset share the Personal folder. Only the parent of a missing path is created,
         /// not the path itself.
         /// </summary>
         public static string GetAndCreateFilePath(StorageLocation location)
@@ -259,8 +259,8 @@ namespace LorsaLio.Droid.FileOperations
                 case StorageLocation.External:
                     path = Android.App.Application.Context.GetExternalFilesDir(null).Path;
                     break;
-                case StorageLocation.Local:
-                case StorageLocation.Asset:
+                case StorageLocation.Internal:
+                case StorageLocation.ResourceOrAsset:
                     path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                     break;
             }
