@@ -32,6 +32,7 @@ namespace Android.StandIn
         {
             string files = Directory.CreateDirectory(Path.Combine(dataFolder, "files")).FullName;
             string external = Directory.CreateDirectory(Path.Combine(dataFolder, "external")).FullName;
+            // .NET here takes the Personal folder from XDG_DOCUMENTS_DIR.
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files);
             Application.Context = new Application(packageName, external, assetsFolder);
         }

@@ -27,7 +27,7 @@ namespace HHDApp.Tests
     /// The one app all tests that need the platform share: the stand-in phone started over a fresh
     /// data folder with the app head's assets, and the activity launched.
     /// </summary>
-    public class AppFixture
+    public class AppFixture : IDisposable
     {
         public AppFixture()
         {
@@ -40,6 +40,8 @@ namespace HHDApp.Tests
         }
 
         public string DataFolder { get; }
+
+        public void Dispose() => Directory.Delete(DataFolder, true);
 
         /// <summary>
         /// Starts the platform services as the app head's MainActivity will, on a placeholder app.
