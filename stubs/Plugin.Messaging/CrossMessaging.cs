@@ -45,7 +45,7 @@ namespace Plugin.Messaging
         {
             var to = email.To.Count == 0 ? "(no recipient)" : string.Join(", ", email.To);
             var attachments = email.Attachments.Select(Path.GetFileName).ToList();
-            Console.WriteLine($"E-mail to {to}: \"{email.Subject}\", attachments: {string.Join(", ", attachments)}");
+            Android.StandIn.Phone.Print($"[email] to {to}: \"{email.Subject}\", attachments: {string.Join(", ", attachments)}");
 
             var outbox = Path.Combine(Android.App.Application.Context.GetExternalFilesDir(null).Path, "outbox");
             var folder = Path.Combine(outbox, DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + "_" + Guid.NewGuid().ToString("N").Substring(0, 8));
