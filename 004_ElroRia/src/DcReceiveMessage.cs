@@ -1,0 +1,4 @@
+namespace ElroRia
+{
+    public delegate void DcReceiveMessage(object sender, DevComPassthroughMessage e);
+}

@@ -1,0 +1,10 @@
+namespace ElroRia
+{
+    public enum UserMessageImage
+    {
+        None,
+        Warning,
+        Connected,
+        Disconnected
+    }
+}
