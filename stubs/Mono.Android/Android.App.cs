@@ -65,4 +65,13 @@ namespace Android.App
 
         public View FindViewById(int id) => content.FindViewById<View>(id);
     }
+
+    /// <summary>Declares an activity in the app's manifest; the main launcher is the one the phone starts.</summary>
+    [System.AttributeUsage(System.AttributeTargets.Class)]
+    public sealed class ActivityAttribute : System.Attribute
+    {
+        public string Label { get; set; }
+
+        public bool MainLauncher { get; set; }
+    }
 }

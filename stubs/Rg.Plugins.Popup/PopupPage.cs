@@ -25,5 +25,8 @@ namespace Rg.Plugins.Popup.Pages
         }
 
         protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
+
+        /// <summary>A popup lets the back key close it unless it overrides this.</summary>
+        protected override bool OnBackButtonPressed() => false;
     }
 }

@@ -1,7 +1,6 @@
 #pragma warning disable 1591
 
 namespace HHDApp.Droid {
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.0.0.73")]
 	public partial class Resource {
 		
 		public partial class Style {

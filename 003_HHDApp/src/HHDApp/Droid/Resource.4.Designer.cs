@@ -3,6 +3,18 @@
 namespace HHDApp.Droid {
     public partial class Resource {
         
+        public partial class Raw {
+            
+            // aapt resource value: 0x7f0f0000
+            public const int testEnd = 2131689472;
+            
+            // aapt resource value: 0x7f0f0001
+            public const int testStart = 2131689473;
+            
+            private Raw() {
+            }
+        }
+        
         public partial class Styleable {
             
             private Styleable() {

@@ -14,6 +14,8 @@ namespace System.Runtime.CompilerServices
         Inherited = false)]
     internal sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
+
         /// <summary>
         /// Each byte holds one nullability flag, in the order the compiler walks the type's nested
         /// and generic parts.
