@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Android.Content;
 using Android.OS;
-using Android.Views;
 using System.IO;
 using System.ComponentModel;
 using Java.Util;

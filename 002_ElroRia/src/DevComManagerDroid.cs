@@ -5,11 +5,8 @@ using System.Threading;
 using System;
 using System.Threading.Tasks;
 using Android.Locations;
-using Android.Views;
-using Android.Widget;
 using Android.OS;
 using Xamarin.Essentials;
-using Xamarin.Essentials.Implementation;
 
 namespace ElroRia
 {
