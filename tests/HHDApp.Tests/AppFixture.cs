@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Android.OS;
 using Android.StandIn;
-using LorsaLio.AppStructure;
 using LorsaLio.ContactSupport;
 using LorsaLio.Controls;
 using LorsaLio.Data;
@@ -25,7 +24,8 @@ namespace HHDApp.Tests
 {
     /// <summary>
     /// The one app all tests that need the platform share: the stand-in phone started over a fresh
-    /// data folder with the app head's assets, and the activity launched.
+    /// data folder with the app head's assets, and the activity launched; ready once the app's
+    /// database exists.
     /// </summary>
     public class AppFixture : IDisposable
     {
@@ -37,6 +37,19 @@ namespace HHDApp.Tests
             DataFolder = Path.Combine(Path.GetTempPath(), "HHDApp.Tests", Guid.NewGuid().ToString("N"));
             Phone.Start("com.dynodata.hhdapp", DataFolder, Path.Combine(root, "003_HHDApp", "Assets"));
             Phone.Launch<StartActivity>();
+            Phone.WaitUntil(DatabaseCreated);
+        }
+
+        private static bool DatabaseCreated()
+        {
+            try
+            {
+                return DataHelpers.TableExists(DataHelpers.Connection, nameof(HHDApp.Database.Models.PasswordSetting));
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public string DataFolder { get; }
@@ -44,7 +57,7 @@ namespace HHDApp.Tests
         public void Dispose() => Directory.Delete(DataFolder, true);
 
         /// <summary>
-        /// Starts the platform services as the app head's MainActivity will, on a placeholder app.
+        /// Starts the platform services as the app head's MainActivity will, and the app.
         /// </summary>
         private class StartActivity : FormsAppCompatActivity
         {
@@ -66,7 +79,8 @@ namespace HHDApp.Tests
                 DependencyService.Register<IPlaySounds, PlaySoundsAndroid>();
                 DependencyService.Register<IScreenSize, ScreenSizeAndroid>();
                 DependencyService.Register<IApplicationInformation, ApplicationInformationAndroid>();
-                LoadApplication(new Application { MainPage = NavigationPageHelper.Instance.GetNavigationPage(new ContentPage()) });
+                DependencyService.Register<ElroRia.IDevComMobileManager, ElroRia.DevComManagerDroid>();
+                LoadApplication(new App());
             }
         }
     }

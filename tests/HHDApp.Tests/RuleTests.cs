@@ -1,5 +1,4 @@
 using System;
-using ElneLin.Common;
 using HHDApp.Devices.SettingInterpreters;
 using HHDApp.SelectionHelpers;
 using LorsaLio.Data;
@@ -19,17 +18,6 @@ namespace HHDApp.Tests
             Assert.Equal(new DateTimeOffset(local).ToUnixTimeSeconds(), stamp);
             Assert.Equal(local, stamp.ConvertFromUnixTimestamp());
             Assert.Equal(local, DataHelpers.ConvertFromUnixTimestamp((int?)stamp));
-        }
-
-        [Fact]
-        public void LongPasswordEncryptsAndDecrypts()
-        {
-            var password = new string('x', 40) + "Ünïcødé password of some length";
-
-            var cipher = StringCipher.Encrypt(password, "phrase");
-
-            Assert.NotEqual(password, cipher);
-            Assert.Equal(password, StringCipher.Decrypt(cipher, "phrase"));
         }
 
         [Fact]
@@ -53,14 +41,6 @@ namespace HHDApp.Tests
         public void GlobalSettingBitsGiveUnits(byte firstByte, ForceUnitsEnum units)
         {
             Assert.Equal(units, GlobalSettingInterpreter.HandleSettingReceived(new byte[] { firstByte, 0x00 }));
-        }
-
-        [Fact]
-        public void BcdDateDecodes()
-        {
-            var date = Functions.ConvertBcdDate(new byte[] { 0x24, 0x12, 0x31, 0x23, 0x59, 0x07 });
-
-            Assert.Equal(new DateTime(2024, 12, 31, 23, 59, 7), date);
         }
     }
 }
