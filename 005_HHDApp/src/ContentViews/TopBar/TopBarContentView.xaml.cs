@@ -37,8 +37,7 @@ namespace HHDApp.ContentViews.TopBar
                 returnType: typeof(string),
                 declaringType: typeof(TopBarContentView),
                 defaultValue: string.Empty,
-                defaultBindingMode: BindingMode.OneWay,
-                propertyChanged: PageHeaderTextChanged
+                defaultBindingMode: BindingMode.OneWay
             );
 
         /// <summary>
@@ -166,18 +165,6 @@ namespace HHDApp.ContentViews.TopBar
                 showBackArrow = value;
                 OnPropertyChanged("ShowBackArrow");
             }
-        }
-
-        /// <summary>
-        /// Fires after the bindable value has already changed, so writing it back sets the same
-        /// value again.
-        /// </summary>
-        private static void PageHeaderTextChanged(BindableObject obj, object oldValue, object newValue)
-        {
-            var view = obj as TopBarContentView;
-
-            if (view != null)
-                view.PageHeaderText = (string)newValue;
         }
 
         /// <summary>
