@@ -16,16 +16,26 @@ namespace Example
         public static int Main()
         {
             string dataFolder = Path.Combine(Path.GetTempPath(), "DynoData.example", Guid.NewGuid().ToString("N"));
-            Phone.Start("com.dynodata.hhdapp", dataFolder, Path.Combine(AppContext.BaseDirectory, "Assets"));
-            new Dynamometer().PutInRange(bonded: true);
-
-            Phone.Launch<MainActivity>();
-            bool started = Phone.WaitUntil(() => Screen.CurrentPage is HHDApp.Pages.MainPage.MainPage && DatabaseExists());
+            bool started = Start(dataFolder) != null;
 
             Console.WriteLine();
             Screen.Print();
             Console.WriteLine(started ? "Database: " + DataHelpers.Connection.DatabasePath : "The app did not start.");
             return started ? 0 : 1;
+        }
+
+        /// <summary>
+        /// Starts the phone over dataFolder with a bonded dynamometer in range and launches the app;
+        /// returns the dynamometer once the main page is up and the database made, else null.
+        /// </summary>
+        public static Dynamometer Start(string dataFolder)
+        {
+            Phone.Start("com.dynodata.hhdapp", dataFolder, Path.Combine(AppContext.BaseDirectory, "Assets"));
+            var dynamometer = new Dynamometer();
+            dynamometer.PutInRange(bonded: true);
+
+            Phone.Launch<MainActivity>();
+            return Phone.WaitUntil(() => Screen.CurrentPage is HHDApp.Pages.MainPage.MainPage && DatabaseExists()) ? dynamometer : null;
         }
 
         /// <summary>The database is there once its last table has been made.</summary>
