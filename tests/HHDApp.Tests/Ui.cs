@@ -112,6 +112,23 @@ namespace HHDApp.Tests
                 .Where(source => source != null).Select(source => source.OfType<TItem>().ToList())
                 .FirstOrDefault(items => items.Count > 0) ?? new List<TItem>());
 
+        /// <summary>
+        /// Connects the app to the dynamometer as a user does, unless it is connected already:
+        /// menu "Select Device", its row in the list; done once the settings comparison has closed.
+        /// </summary>
+        public static void Connect(HhdSimulator.Dynamometer dynamometer)
+        {
+            var manager = HHDApp.Devices.DeviceManager.Instance.HandHeldDynamometerManager;
+            Home();
+            if (manager.CurrentSelectedDevice?.IsConnected == true && manager.CurrentSelectedDevice.BluetoothDevice.Address == dynamometer.Address)
+                return;
+            Menu("Select Device");
+            Wait<HHDApp.Pages.DeviceListPage.DeviceListPage>();
+            Choose<ElroRia.MobileBluetoothDevice>(d => d.Address == dynamometer.Address);
+            WaitForLog("[popup closed] HHDApp.Pages.BusyPopup");
+            WaitFor(() => manager.CurrentSelectedDevice?.IsConnected == true && Screen.Popups.Count == 0, "the dynamometer connected");
+        }
+
         /// <summary>The popup on top, else the page on top.</summary>
         public static Page Top() => Screen.Popups.Count > 0 ? Screen.Popups[Screen.Popups.Count - 1] : Screen.CurrentPage;
 
