@@ -30,6 +30,13 @@ namespace HHDApp.Tests
             Phone.ClearLog();
         }
 
+        /// <summary>Nothing went wrong since Home: no crash and no error report page.</summary>
+        public static void NoErrors()
+        {
+            Assert.DoesNotContain(Phone.Log, line => line.StartsWith("[crash]"));
+            Assert.DoesNotContain(Phone.Log, line => line.StartsWith("[page] HHDApp.Pages.ContactSupport.ContactSupportPage"));
+        }
+
         /// <summary>The page (or popup) of type T once it is on top.</summary>
         public static T Wait<T>() where T : Page
         {
