@@ -54,7 +54,7 @@ namespace HHDApp.Tests
             Ui.Wait<SubjectResultsPage>();
             Assert.Equal("right-handed", Phone.Run(() => Stored(last)).MoreInfo);
 
-            var result = Ui.StoreResult(subject, Ui.StoreMuscleGroup(Ui.Unique("Grip")), Ui.Setting("Default"), DateTime.Now, 10, 30, 20);
+            var result = Ui.StoreResult(subject, Ui.StoreMuscleGroup(Ui.Unique("Grip")), Ui.Setting(null), DateTime.Now, 10, 30, 20);
             Ui.Tap("Edit Subject");
             Ui.Wait<SubjectPage>();
             Screen.Answer("Yes");
@@ -120,12 +120,14 @@ namespace HHDApp.Tests
         public void SubjectResultsAreListedFilteredOpenedDeletedAndExported()
         {
             var subject = Ui.StoreSubject(Ui.Unique("Results"), "Dan");
+            var standard = Ui.Setting(null);
+            var custom = Ui.Setting(1);
             var grip = Ui.StoreMuscleGroup(Ui.Unique("Grip"));
             var knee = Ui.StoreMuscleGroup(Ui.Unique("Knee"));
-            var recent = Ui.StoreResult(subject, grip, Ui.Setting("Default"), DateTime.Now.AddDays(-2), 10, 40, 31);
-            var older = Ui.StoreResult(subject, knee, Ui.Setting("Default"), DateTime.Now.AddDays(-20), 5, 25, 15);
-            var oldest = Ui.StoreResult(subject, grip, Ui.Setting("Custom Settings 1"), DateTime.Now.AddDays(-200), 7, 17, 12);
-            Ui.StoreResult(Ui.StoreSubject(Ui.Unique("Else")), grip, Ui.Setting("Default"), DateTime.Now, 1, 2);
+            var recent = Ui.StoreResult(subject, grip, standard, DateTime.Now.AddDays(-2), 10, 40, 31);
+            var older = Ui.StoreResult(subject, knee, standard, DateTime.Now.AddDays(-20), 5, 25, 15);
+            var oldest = Ui.StoreResult(subject, grip, custom, DateTime.Now.AddDays(-200), 7, 17, 12);
+            Ui.StoreResult(Ui.StoreSubject(Ui.Unique("Else")), grip, standard, DateTime.Now, 1, 2);
             Ui.Home();
             Ui.TapFor<ManageSubjectsPage>("Manage Subjects");
             Ui.Choose<SubjectAutoCompleteItem>(s => s.MySubject.Id == subject.Id);
@@ -135,7 +137,7 @@ namespace HHDApp.Tests
             Assert.Equal(new[] { recent.Id, older.Id, oldest.Id }, Listed());
             Ui.Pick("Muscle Group", grip.Name);
             Assert.Equal(new[] { recent.Id, oldest.Id }, Listed());
-            Ui.Pick("Setting", "Custom Settings 1");
+            Ui.Pick("Setting", custom.Name);
             Assert.Equal(new[] { oldest.Id }, Listed());
             Ui.Pick("Setting", "Show All");
             Ui.PickDate("From", DateTime.Today.AddDays(-7));
@@ -161,7 +163,7 @@ namespace HHDApp.Tests
             Assert.Equal("Subject,Date,Muscle Group,Setting,Peak Force (lbf),Average Force (lbf),Peak Force (kPa),Average Force (kPa),Peak Time (s)", csv[0]);
             string Row(HHDResult r, HHDMuscleGroupOption m, string setting, string forces) =>
                 $"\"{subject.LastName}, Dan\",{DataHelpers.ConvertFromUnixTimestamp(r.Modified):g},\"{m.Name}\",\"{setting}\",{forces},,,0.025";
-            Assert.Equal(new[] { Row(recent, grip, "Default", "40,27"), Row(oldest, grip, "Custom Settings 1", "17,12") }.OrderBy(line => line), csv.Skip(1).OrderBy(line => line));
+            Assert.Equal(new[] { Row(recent, grip, standard.Name, "40,27"), Row(oldest, grip, custom.Name, "17,12") }.OrderBy(line => line), csv.Skip(1).OrderBy(line => line));
             Ui.NoErrors();
         }
 
@@ -169,7 +171,7 @@ namespace HHDApp.Tests
         public void EndDateBeforeStartDateIsRefusedWithANotice()
         {
             var subject = Ui.StoreSubject(Ui.Unique("Dates"));
-            var result = Ui.StoreResult(subject, Ui.StoreMuscleGroup(Ui.Unique("Grip")), Ui.Setting("Default"), DateTime.Now.AddDays(-3), 10, 20);
+            var result = Ui.StoreResult(subject, Ui.StoreMuscleGroup(Ui.Unique("Grip")), Ui.Setting(null), DateTime.Now.AddDays(-3), 10, 20);
             Ui.Home();
             Ui.TapFor<ManageSubjectsPage>("Manage Subjects");
             Ui.Choose<SubjectAutoCompleteItem>(s => s.MySubject.Id == subject.Id);

@@ -68,9 +68,9 @@ namespace HHDApp.Tests
             return result;
         });
 
-        /// <summary>A stored setting option by name.</summary>
-        public static HHDSettingOption Setting(string name) =>
-            Phone.Run(() => HHDSettingOptionRepository.Instance.GetAll().First(s => s.Name == name));
+        /// <summary>The stored setting option with this number (null: the default setting).</summary>
+        public static HHDSettingOption Setting(int? settingNumber) =>
+            Phone.Run(() => HHDSettingOptionRepository.Instance.GetAll().First(s => s.SettingNumber == settingNumber));
 
         /// <summary>Picks the item showing this text in the picker in the grid row of the label with that text.</summary>
         public static void Pick(string label, string item) => Phone.Run(() =>
