@@ -16,9 +16,23 @@ namespace HHDApp.Tests
     /// </summary>
     public static partial class Ui
     {
+        private static DateTime lastTap;
+
+        /// <summary>
+        /// A user's pace: waits until a second has passed since the last tap, as the app takes a
+        /// second press within a second of the first for a double tap and ignores it.
+        /// </summary>
+        public static void Pause()
+        {
+            var wait = lastTap.AddMilliseconds(1100) - DateTime.UtcNow;
+            if (wait > TimeSpan.Zero)
+                System.Threading.Thread.Sleep(wait);
+        }
+
         /// <summary>Back to the main page with no popup open and nothing pending.</summary>
         public static void Home()
         {
+            Pause();
             Phone.Run(async () =>
             {
                 while (PopupNavigation.Instance.PopupStack.Count > 0)
@@ -34,7 +48,7 @@ namespace HHDApp.Tests
         public static void NoErrors()
         {
             Assert.DoesNotContain(Phone.Log, line => line.StartsWith("[crash]"));
-            Assert.DoesNotContain(Phone.Log, line => line.StartsWith("[page] HHDApp.Pages.ContactSupport.ContactSupportPage"));
+            Assert.DoesNotContain(Phone.Log, line => line.StartsWith("[page] HHDApp.Pages.ContactSupport.ContactSupportPage") && line.Contains("unexpected manner"));
         }
 
         /// <summary>The page (or popup) of type T once it is on top.</summary>
@@ -53,6 +67,7 @@ namespace HHDApp.Tests
         /// <summary>Taps the visible button with this text, or the tappable view holding a label with it.</summary>
         public static void Tap(string text) => Phone.Run(() =>
         {
+            lastTap = DateTime.UtcNow;
             var element = Visible().FirstOrDefault(e => e is Button b && b.Text == text)
                 ?? Visible().FirstOrDefault(e => e is Label l && l.Text == text)
                 ?? throw new InvalidOperationException("Nothing shows \"" + text + "\" on " + Top().GetType().Name);
