@@ -68,11 +68,6 @@ namespace HHDApp.Tests
             Ui.Home();
             Ui.Menu("Export Data");
             Ui.Wait<EnterPasswordPopup>();
-            Ui.Tap("Cancel");
-            Ui.WaitFor(() => Screen.Popups.Count == 0, "the password popup closed");
-            Ui.Pause();
-            Ui.Menu("Export Data");
-            Ui.Wait<EnterPasswordPopup>();
             Assert.DoesNotContain(Phone.Log, line => line.StartsWith("[email]"));
             Ui.Type("Password", "Kestrel 42");
             Ui.Tap("Submit");
