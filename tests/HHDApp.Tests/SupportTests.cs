@@ -38,7 +38,9 @@ namespace HHDApp.Tests
             Ui.Wait<ContactSupportPage>();
             FillIn(name, "ada@example.com");
             Ui.Tap("Submit");
-            var submission = File.ReadAllText(Path.Combine(Ui.Submission(name), "submission.txt"));
+            var folder = Ui.Submission(name);
+            var submission = File.ReadAllText(Path.Combine(folder, "submission.txt"));
+            Directory.Delete(folder, true);
             Ui.Wait<MainPage>();
             foreach (var line in new[] { "Kind: Question", "ApplicationName: DynoData", "CustomerName: " + name, "CustomerEmail: ada@example.com",
                 "CustomerPhone: 555 0100", "CustomerMessage: The reading stays at zero.", "Tags: MobileApp, HHDApp, Android" })
@@ -84,6 +86,7 @@ namespace HHDApp.Tests
                 log.ExtractWithPassword(text, "ZIP_PASSWORD_PLACEHOLDER");
                 Assert.Contains(fault, System.Text.Encoding.UTF8.GetString(text.ToArray()));
             }
+            Directory.Delete(submission, true);
             Ui.WaitForLog("[crash] System.Exception: System.InvalidOperationException: " + fault);
             Ui.WaitForLog("[activity] HHDApp.Droid.MainActivity finished");
 
