@@ -14,11 +14,10 @@ namespace HHDApp.Tests
         /// </summary>
         public static void Later() => LorsaLio.ApplicationHelpers.CheckForMultiplePresses(nameof(Later));
 
-        /// <summary>Picks the item showing this text in the visible picker with this title.</summary>
+        /// <summary>Picks the item showing this text in the visible picker with this title, or beside the label with it.</summary>
         public static void Pick(string title, string item) => Phone.Run(() =>
         {
-            var picker = Visible().OfType<Picker>().FirstOrDefault(p => p.Title == title)
-                ?? throw new InvalidOperationException("No picker \"" + title + "\" on " + Top().GetType().Name);
+            var picker = Visible().OfType<Picker>().FirstOrDefault(p => p.Title == title) ?? InRowOf<Picker>(title);
             var index = picker.Items.IndexOf(item);
             Assert.True(index >= 0, "\"" + title + "\" offers no \"" + item + "\": " + string.Join(", ", picker.Items));
             picker.SelectedIndex = index;

@@ -72,14 +72,6 @@ namespace HHDApp.Tests
         public static HHDSettingOption Setting(int? settingNumber) =>
             Phone.Run(() => HHDSettingOptionRepository.Instance.GetAll().First(s => s.SettingNumber == settingNumber));
 
-        /// <summary>Picks the item showing this text in the picker in the grid row of the label with that text.</summary>
-        public static void Pick(string label, string item) => Phone.Run(() =>
-        {
-            var picker = InRowOf<Picker>(label);
-            Assert.Contains(item, picker.Items);
-            picker.SelectedIndex = picker.Items.IndexOf(item);
-        });
-
         /// <summary>Sets the date picker in the grid row of the label with this text.</summary>
         public static void PickDate(string label, DateTime date) => Phone.Run(() =>
         {
