@@ -68,15 +68,14 @@ namespace ElroRia
         /// <summary>
         /// Picking a device on the list selects its view model, disconnecting the one selected
         /// before, and raises DeviceSelected. The list's selection is then cleared so the same
-        /// device can be picked again.
+        /// device can be picked again; the pick echoed back by another list bound here is ignored.
         /// </summary>
         public MobileBluetoothDevice SelectedDevice
         {
             get => selectedDevice;
             set
             {
-                SetProperty(ref selectedDevice, value);
-                if (value == null)
+                if (!SetProperty(ref selectedDevice, value) || value == null)
                 {
                     return;
                 }
