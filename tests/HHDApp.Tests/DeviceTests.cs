@@ -1,0 +1,104 @@
+using System.Linq;
+using Android.StandIn;
+using ElroRia;
+using HHDApp.Database.Repositories;
+using HHDApp.Devices;
+using HHDApp.Pages.DeviceListPage;
+using HHDApp.Pages.MainPage;
+using HhdSimulator;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+
+namespace HHDApp.Tests
+{
+    /// <summary>
+    /// The device bar and the device list: choosing, connecting, disconnecting and zeroing the
+    /// dynamometer.
+    /// </summary>
+    [Collection("App")]
+    public class DeviceTests
+    {
+        private readonly AppFixture app;
+
+        public DeviceTests(AppFixture app) => this.app = app;
+
+        private static HandHeldDynamometerDeviceManager Manager => DeviceManager.Instance.HandHeldDynamometerManager;
+
+        [Fact]
+        public void ChosenDynamometerConnectsZeroesAndIsStored()
+        {
+            Ui.ConnectUnhurried(app.Dynamometer);
+            Ui.TapUnhurried("Zero");
+            Ui.WaitForLog("[toast] Zero calculated.");
+            Assert.Equal(new[] { "[toast] Zero requested.", "[toast] Zero calculated." }, Phone.Log.Where(line => line.StartsWith("[toast] Zero")));
+            Ui.TapUnhurried("Disconnect");
+            Ui.WaitForLog("[toast] Device Disconnected");
+            Assert.Contains(Ui.Visible(), e => e is Label label && label.Text == "Not connected");
+
+            var unbonded = new Dynamometer("HHD-01165A-0100") { BatteryLevel = 7 };
+            var headphones = new Dynamometer("Headphones");
+            unbonded.PutInRange(bonded: false);
+            headphones.PutInRange(bonded: false);
+            try
+            {
+                Ui.MenuUnhurried("Select Device");
+                Ui.Wait<DeviceListPage>();
+                Assert.Contains(Ui.Items<MobileBluetoothDevice>(), d => d.Address == app.Dynamometer.Address);
+                Assert.DoesNotContain(Ui.Items<MobileBluetoothDevice>(), d => d.Address == unbonded.Address);
+                Ui.Tap("Scan");
+                Ui.WaitFor(() => Manager.Devices.Any(d => d.Address == unbonded.Address), "the unbonded dynamometer found");
+                Assert.DoesNotContain(Ui.Items<MobileBluetoothDevice>(), d => d.Address == headphones.Address);
+
+                Ui.Choose<MobileBluetoothDevice>(d => d.Address == unbonded.Address);
+                Ui.Wait<MainPage>();
+                WaitUntilConnectedAndCompared();
+                Assert.Single(Phone.Log, line => line == "[toast] Successfully connected to device " + unbonded.Name);
+                Assert.DoesNotContain(Phone.Log, line => line.StartsWith("[toast] Timed out"));
+                var bar = Ui.Visible().OfType<Label>().Select(label => label.Text).ToList();
+                Assert.Contains(unbonded.Name, bar);
+                Assert.Contains("Connected", bar);
+                Assert.Contains("70%  ", bar);
+                Assert.Equal(unbonded.Address, StoredDeviceRepository.Instance.RetrieveMostRecentDevice(HandHeldDynamometerDeviceManager.DeviceTypeString).DeviceAddress);
+            }
+            finally
+            {
+                unbonded.SwitchOff();
+                headphones.SwitchOff();
+            }
+            Ui.WaitFor(() => !Manager.CurrentSelectedDevice.IsConnected, "the link dropped");
+            Ui.ConnectUnhurried(app.Dynamometer);
+            Assert.DoesNotContain(Phone.Log, line => line.StartsWith("[toast] Timed out"));
+            Ui.NoErrors();
+        }
+
+        [Fact]
+        public void SwitchedOffDynamometerFailsToConnect()
+        {
+            Ui.ConnectUnhurried(app.Dynamometer);
+            app.Dynamometer.SwitchOff();
+            try
+            {
+                Ui.WaitForLog("[toast] Device Disconnected");
+                Ui.MenuUnhurried("Select Device");
+                Ui.Wait<DeviceListPage>();
+                Ui.Choose<MobileBluetoothDevice>(d => d.Address == app.Dynamometer.Address);
+                Ui.WaitForLog("[toast] Failed to establish connection");
+                Assert.False(Manager.CurrentSelectedDevice.IsConnected);
+            }
+            finally
+            {
+                app.Dynamometer.PutInRange();
+            }
+            Ui.TapUnhurried("Connect");
+            WaitUntilConnectedAndCompared();
+            Assert.Single(Phone.Log, line => line.StartsWith("[toast] Failed to establish connection"));
+            Ui.NoErrors();
+        }
+
+        /// <summary>Connected, the settings compared and the busy popup closed.</summary>
+        private static void WaitUntilConnectedAndCompared() => Ui.WaitFor(() =>
+            ((HandHeldDynamometerViewModel)Manager.CurrentSelectedDevice).ConnectedAndCompared && PopupNavigation.Instance.PopupStack.Count == 0,
+            "connected, the settings compared");
+    }
+}
