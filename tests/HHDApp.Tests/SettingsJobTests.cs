@@ -204,7 +204,8 @@ namespace HHDApp.Tests
             var comparison = (SettingSynchronizerViewModel)Ui.Wait<SettingSynchronizerPopup>().BindingContext;
             var differences = comparison.SettingComparers.SelectMany(c => c.CompareItems.Where(i => !i.AreAppAndHardwareEqual)
                 .Select(i => (c.SettingNumber, i.RowLabel, i.AppValue, i.HardwareValue))).ToList();
-            Screen.Answer("Yes");
+            if (button != "Cancel")
+                Screen.Answer("Yes");
             Ui.Tap(button);
             Ui.WaitFor(() => Screen.Popups.Count == 0, "the comparison closed");
             return differences;
@@ -233,6 +234,7 @@ namespace HHDApp.Tests
             Store(seeded);
             Synchronize("Send to HHD");
             Assert.Equal("Custom Settings 3", app.Dynamometer.GetCustomSetting(3).Name);
+            Assert.Empty(Synchronize("Cancel"));
             Ui.NoErrors();
         }
 
