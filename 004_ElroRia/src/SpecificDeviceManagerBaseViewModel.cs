@@ -75,8 +75,8 @@ namespace ElroRia
             get => selectedDevice;
             set
             {
-                SetProperty(ref selectedDevice, value);
-                if (value == null)
+                // Every list bound here sets the pick back; only a change selects.
+                if (!SetProperty(ref selectedDevice, value) || value == null)
                 {
                     return;
                 }

@@ -66,6 +66,9 @@ namespace HhdSimulator
 
         public bool IsStreaming => streaming;
 
+        /// <summary>When the HHD last received a message from the app (UTC).</summary>
+        public DateTime LastHeard { get; private set; }
+
         /// <summary>Pounds, Newtons, KilogramsForce or Kilopascals, from the global setting's unit bits.</summary>
         public string ForceUnits
         {
@@ -233,6 +236,7 @@ namespace HhdSimulator
 
         private void Answer(int messageId, byte[] payload)
         {
+            LastHeard = DateTime.UtcNow;
             int n = payload.Length > 0 ? payload[0] : 0;
             switch (messageId)
             {
