@@ -31,7 +31,7 @@ namespace HHDApp.Tests
         [Fact]
         public void StandardTrialIsStoredForTheSubjectThenClearedOrDeleted()
         {
-            string name = Unique("Trial");
+            string name = Ui.Unique("Trial ");
             using var connected = Ui.ConnectedFor(app.Dynamometer);
             Ui.TapUnhurried("Add Subject");
             Ui.Wait<SubjectPage>();
@@ -76,7 +76,7 @@ namespace HHDApp.Tests
         [Fact]
         public void AutoClearTrialsFollowEachOtherUntilStopped()
         {
-            string muscleGroup = Unique("Squeeze");
+            string muscleGroup = Ui.Unique("Squeeze ");
             using var connected = Ui.ConnectedFor(app.Dynamometer);
             using (Ui.WithSetting("Default", s => { s.AutoClear = 1; s.TestDuration = 5; s.UsesStopForceThreshold = 1; s.StopForceThresholdPounds = 0; }))
             {
@@ -108,7 +108,7 @@ namespace HHDApp.Tests
         [Fact]
         public void DynamometerButtonsStartAndClearTrials()
         {
-            string muscleGroup = Unique("Pinch");
+            string muscleGroup = Ui.Unique("Pinch ");
             using var connected = Ui.ConnectedFor(app.Dynamometer);
             using (Ui.WithSetting("Default", s => { s.StartType = "TimeDelay"; s.StartTimeDelaySeconds = 0; s.UsesDynamometerButtons = 1; s.TestDuration = 1; }))
             {
@@ -149,7 +149,7 @@ namespace HHDApp.Tests
             int before = Phone.Run(() => Results(r => true)).Count;
             Ui.TapUnhurried("Begin Quick Test");
             Ui.Wait<RunTrialPage>();
-            Ui.NewMuscleGroupAndSetting(Unique("Lift"), "Default");
+            Ui.NewMuscleGroupAndSetting(Ui.Unique("Lift "), "Default");
 
             Ui.Tap("Start");
 
@@ -165,7 +165,7 @@ namespace HHDApp.Tests
         [Fact]
         public void QuickTestIsStoredListedFilteredAndEmailed()
         {
-            string description = Unique("Quick");
+            string description = Ui.Unique("Quick ");
             using var connected = Ui.ConnectedFor(app.Dynamometer);
             RunQuickTest(description, 25);
             var stored = Phone.Run(() => Results(r => r.Description == description)).Single();
@@ -180,7 +180,6 @@ namespace HHDApp.Tests
 
             Ui.TapUnhurried("Email Results");
 
-            Ui.WaitForLog("[email]");
             var (mail, attachments) = Ui.NewestMail();
             Assert.Contains("QuickTest results", mail);
             Assert.Contains("\"" + description + "\"", Assert.Single(attachments));
@@ -190,7 +189,7 @@ namespace HHDApp.Tests
         [Fact]
         public void StoredResultIsReviewedEmailedAndDeleted()
         {
-            string description = Unique("Review");
+            string description = Ui.Unique("Review ");
             using var connected = Ui.ConnectedFor(app.Dynamometer);
             RunQuickTest(description, 40);
             var stored = Phone.Run(() => Results(r => r.Description == description)).Single();
@@ -206,7 +205,6 @@ namespace HHDApp.Tests
             Assert.Equal(Enumerable.Repeat(40.0, 40), Ui.GraphForces());
 
             Ui.TapUnhurried("Email");
-            Ui.WaitForLog("[email]");
             var csv = Assert.Single(Ui.NewestMail().Attachments);
             Assert.Contains("\"Description\",\"" + description + "\"", csv);
             Assert.Contains("0.025,40,,", csv);
@@ -235,8 +233,6 @@ namespace HHDApp.Tests
                 Ui.WaitFor(() => trial.ClearAndDeleteEnabled, "the quick test to end");
             }
         }
-
-        private static string Unique(string prefix) => prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
         private static List<HHDResult> Results(Func<HHDResult, bool> fits) =>
             HHDResultRepository.Instance.GetAll().Where(fits).OrderBy(r => r.Id).ToList();

@@ -5,7 +5,6 @@ using System.Linq;
 using Android.StandIn;
 using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
-using LorsaLio;
 using OxyPlot.Series;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -24,13 +23,10 @@ namespace HHDApp.Tests
         /// <summary>The text of the first visible label after the label with this text.</summary>
         public static string TextAfter(string label) => Phone.Run(() => AfterLabel<Label>(label)?.Text);
 
-        /// <summary>
-        /// Taps as a user does, not within a second of the last press: the app ignores a second
-        /// press under the same key within a second.
-        /// </summary>
+        /// <summary>Taps a while after the last tap (Later), as a user does.</summary>
         public static void TapUnhurried(string text)
         {
-            Phone.Run(() => ApplicationHelpers.CheckForMultiplePresses(nameof(TapUnhurried)));
+            Later();
             Tap(text);
         }
 
@@ -108,8 +104,7 @@ namespace HHDApp.Tests
         /// <summary>The newest mail in the outbox: its text and its attachments' texts.</summary>
         public static (string Mail, string[] Attachments) NewestMail()
         {
-            var outbox = Path.Combine(Android.App.Application.Context.GetExternalFilesDir(null).Path, "outbox");
-            var folder = Directory.GetDirectories(outbox).OrderBy(f => f).Last();
+            var folder = LastMail();
             var attachments = Directory.GetFiles(folder).Where(f => Path.GetFileName(f) != "mail.txt").Select(File.ReadAllText);
             return (File.ReadAllText(Path.Combine(folder, "mail.txt")), attachments.ToArray());
         }
