@@ -28,11 +28,11 @@ namespace HHDApp.Tests
         [Fact]
         public void ChosenDynamometerConnectsZeroesAndIsStored()
         {
-            Ui.ConnectUnhurried(app.Dynamometer);
-            Ui.TapUnhurried("Zero");
+            Ui.Connect(app.Dynamometer);
+            Ui.Tap("Zero");
             Ui.WaitForLog("[toast] Zero calculated.");
             Assert.Equal(new[] { "[toast] Zero requested.", "[toast] Zero calculated." }, Phone.Log.Where(line => line.StartsWith("[toast] Zero")));
-            Ui.TapUnhurried("Disconnect");
+            Ui.Tap("Disconnect");
             Ui.WaitForLog("[toast] Device Disconnected");
             Assert.Contains(Ui.Visible(), e => e is Label label && label.Text == "Not connected");
 
@@ -42,7 +42,7 @@ namespace HHDApp.Tests
             headphones.PutInRange(bonded: false);
             try
             {
-                Ui.MenuUnhurried("Select Device");
+                Ui.Menu("Select Device");
                 Ui.Wait<DeviceListPage>();
                 Assert.Contains(Ui.Items<MobileBluetoothDevice>(), d => d.Address == app.Dynamometer.Address);
                 Assert.DoesNotContain(Ui.Items<MobileBluetoothDevice>(), d => d.Address == unbonded.Address);
@@ -67,7 +67,7 @@ namespace HHDApp.Tests
                 headphones.SwitchOff();
             }
             Ui.WaitFor(() => !Manager.CurrentSelectedDevice.IsConnected, "the link dropped");
-            Ui.ConnectUnhurried(app.Dynamometer);
+            Ui.Connect(app.Dynamometer);
             Assert.DoesNotContain(Phone.Log, line => line.StartsWith("[toast] Timed out"));
             Ui.NoErrors();
         }
@@ -75,12 +75,12 @@ namespace HHDApp.Tests
         [Fact]
         public void SwitchedOffDynamometerFailsToConnect()
         {
-            Ui.ConnectUnhurried(app.Dynamometer);
+            Ui.Connect(app.Dynamometer);
             app.Dynamometer.SwitchOff();
             try
             {
                 Ui.WaitForLog("[toast] Device Disconnected");
-                Ui.MenuUnhurried("Select Device");
+                Ui.Menu("Select Device");
                 Ui.Wait<DeviceListPage>();
                 Ui.Choose<MobileBluetoothDevice>(d => d.Address == app.Dynamometer.Address);
                 Ui.WaitForLog("[toast] Failed to establish connection");
@@ -90,7 +90,7 @@ namespace HHDApp.Tests
             {
                 app.Dynamometer.PutInRange();
             }
-            Ui.TapUnhurried("Connect");
+            Ui.Tap("Connect");
             WaitUntilConnectedAndCompared();
             Assert.Single(Phone.Log, line => line.StartsWith("[toast] Failed to establish connection"));
             Ui.NoErrors();

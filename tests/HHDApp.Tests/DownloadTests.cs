@@ -32,13 +32,13 @@ namespace HHDApp.Tests
         [Fact]
         public void DownloadListsOpensAndEmailsTheSavedTests()
         {
-            Ui.ConnectUnhurried(app.Dynamometer);
+            Ui.Connect(app.Dynamometer);
             int first = app.Dynamometer.AddSavedTest(new double[] { 10, 30, 20 }, FirstDate, 0);
             int second = app.Dynamometer.AddSavedTest(new double[] { 5, 15, 40, 20 }, SecondDate, 3);
             string customSetting = app.Dynamometer.GetCustomSetting(3).Name;
             Directory.CreateDirectory(Outbox);
             var sentBefore = Directory.GetDirectories(Outbox);
-            Ui.MenuUnhurried("Download Tests");
+            Ui.Menu("Download Tests");
             Assert.IsType<DownloadTestsViewModelFast>(Ui.Wait<DownloadTestsPage>().BindingContext);
 
             Download();
@@ -52,11 +52,11 @@ namespace HHDApp.Tests
             Assert.Equal(new[] { "20 lbf", "40 lbf", "20 lbf", "30 lbf", "50%" }, texts.Where(t => t.EndsWith("lbf") || t.EndsWith("%")));
             var graph = (LineSeries)Ui.Visible().OfType<PlotView>().Single().Model.Series.Single();
             Assert.Equal(new[] { 5.0, 15, 40, 20 }, graph.ItemsSource.Cast<DataPoint>().Select(p => p.Y));
-            Ui.TapUnhurried("Email");
+            Ui.Tap("Email");
             Phone.PressBack();
             Ui.Wait<DownloadTestsPage>();
             Ui.Tap("Email Table");
-            Ui.TapUnhurried("Email Time-Force");
+            Ui.Tap("Email Time-Force");
             Ui.WaitFor(() => Phone.Log.Count(line => line.StartsWith("[email]")) == 3, "three e-mails sent");
 
             var sent = Directory.GetDirectories(Outbox).Except(sentBefore).Select(folder => string.Concat(
@@ -79,12 +79,12 @@ namespace HHDApp.Tests
         [Fact]
         public void LegacyDownloadListsTheSavedTestsInTheAppsUnits()
         {
-            Ui.ConnectUnhurried(app.Dynamometer);
+            Ui.Connect(app.Dynamometer);
             int first = app.Dynamometer.AddSavedTest(new double[] { 10, 30, 20 }, FirstDate, 0);
             SetLegacyDownloadAndUnits(true, ForceUnitsEnum.Newtons);
             try
             {
-                Ui.MenuUnhurried("Download Tests");
+                Ui.Menu("Download Tests");
                 Assert.IsType<DownloadTestsViewModelSlow>(Ui.Wait<DownloadTestsPage>().BindingContext);
                 Download();
                 Assert.Contains(Ui.Visible(), e => e is Label label && label.Text == "Peak Force (N)");
@@ -103,7 +103,7 @@ namespace HHDApp.Tests
         private static void Download()
         {
             int closed = Phone.Log.Count(line => line.StartsWith("[popup closed] HHDApp.Pages.BusyPopup"));
-            Ui.TapUnhurried("Download");
+            Ui.Tap("Download");
             Ui.WaitFor(() => Phone.Log.Count(line => line.StartsWith("[popup closed] HHDApp.Pages.BusyPopup")) > closed, "the busy popup closed");
         }
 

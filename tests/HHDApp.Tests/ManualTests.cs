@@ -17,7 +17,6 @@ namespace HHDApp.Tests
             Ui.WaitForLog("[intent] android.intent.action.VIEW type=application/pdf data=content://com.dynodata.hhdapp.fileprovider" + manual);
             Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Assets", "DynoDataManual.pdf")), File.ReadAllBytes(manual));
 
-            Ui.Pause();
             Ui.Menu("Privacy Policy");
             Ui.WaitForLog("[intent] android.intent.action.VIEW data=https://vendor.example/pages/privacy-policy-dynodata-app");
             Ui.NoErrors();

@@ -23,16 +23,13 @@ namespace HHDApp.Tests
             Ui.Wait<ManageQuickTestsPage>();
             Ui.Menu("Manage Muscle Groups");
             Ui.Wait<ManageMuscleGroupsPage>();
-            Ui.Pause();
             Ui.Menu("Home Page");
             Ui.Wait<MainPage>();
 
             Ui.Tap("Manage Quick Tests");
             Ui.Wait<ManageQuickTestsPage>();
-            Ui.Pause();
             Ui.Menu("Manage Muscle Groups");
             Ui.Wait<ManageMuscleGroupsPage>();
-            Ui.Pause();
             Ui.Tap("Back");
             Ui.Wait<ManageQuickTestsPage>();
             Phone.PressBack();
@@ -56,12 +53,10 @@ namespace HHDApp.Tests
             Phone.PressBack();
             Ui.Wait<MainPage>();
 
-            Ui.Pause();
             Ui.Menu("App Settings");
             Ui.Wait<AppSettingsPage>();
             Phone.Run(() => Ui.Visible().OfType<Switch>().Last().IsToggled = true);
             Screen.Answer("No");
-            Ui.Pause();
             Ui.Tap("Back");
             Ui.WaitForLog("[alert] Warning: Going back will lose any unsaved changes. Proceed? [Yes / No] -> No");
             Assert.IsType<AppSettingsPage>(Screen.CurrentPage);

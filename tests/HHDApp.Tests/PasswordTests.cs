@@ -48,7 +48,6 @@ namespace HHDApp.Tests
             Ui.Type("Current Password", "password");
             Ui.Type("New Password", "Kestrel 42");
             Ui.Type("Confirm New Password", "Kestrel 42");
-            Ui.Pause();
             Ui.Tap("Submit");
             Ui.Wait<MainPage>();
             Assert.True(IsPassword("Kestrel 42"));
@@ -58,7 +57,6 @@ namespace HHDApp.Tests
             Ui.Tap("Cancel");
             Ui.WaitFor(() => Screen.Popups.Count == 0, "the password popup closed");
             Assert.IsType<MainPage>(Screen.CurrentPage);
-            Ui.Pause();
             Ui.Tap("Manage Subjects");
             Ui.Wait<EnterPasswordPopup>();
             Ui.Type("Password", "Kestrel 42");
@@ -73,7 +71,6 @@ namespace HHDApp.Tests
             Ui.Tap("Submit");
             Ui.WaitForLog("[email]");
 
-            Ui.Pause();
             Ui.Menu("Manage Password");
             Ui.Wait<ManagePasswordPage>();
             var screen = Phone.Run(() => DependencyService.Get<IScreenSize>());
@@ -82,7 +79,6 @@ namespace HHDApp.Tests
             Ui.Tap("Reset");
             Ui.WaitForLog("Password has been reset to \"password\"");
             Assert.True(IsPassword("password"));
-            Ui.Pause();
             Ui.Tap("Disable Password Protection");
             Ui.WaitFor(() => !Protected, "protection off");
             Ui.Home();
@@ -100,7 +96,6 @@ namespace HHDApp.Tests
             Ui.Tap("Enable Password Protection");
             Ui.Type("New Password", "Kestrel 42");
             Ui.Type("Confirm New Password", "Kestrel 24");
-            Ui.Pause();
             Ui.Tap("Submit");
             Ui.WaitForLog("[toast] Entered Passwords Do Not Match");
             Assert.IsType<ManagePasswordPage>(Screen.CurrentPage);

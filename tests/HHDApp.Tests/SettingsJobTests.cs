@@ -33,7 +33,6 @@ namespace HHDApp.Tests
         private static void Open(string menuItem)
         {
             Ui.Home();
-            Ui.Later();
             Ui.Menu(menuItem);
         }
 
@@ -63,7 +62,6 @@ namespace HHDApp.Tests
             Ui.Choose<MuscleGroupItemViewModel>(m => m.Name == "Knee extension 9");
             Ui.Wait<MuscleGroupPage>();
             Ui.Type("Name", "Knee flexion 9");
-            Ui.Later();
             Ui.Tap("Save");
             Ui.Wait<ManageMuscleGroupsPage>();
             Assert.NotNull(MuscleGroup("Knee flexion 9"));
@@ -74,7 +72,6 @@ namespace HHDApp.Tests
                 Ui.Choose<MuscleGroupItemViewModel>(m => m.Name == name);
                 Ui.Wait<MuscleGroupPage>();
                 Screen.Answer("Yes");
-                Ui.Later();
                 Ui.Tap("Delete");
                 Ui.Wait<ManageMuscleGroupsPage>();
                 Assert.Null(MuscleGroup(name));
@@ -124,7 +121,6 @@ namespace HHDApp.Tests
             Ui.Switch("Legacy download", legacyDownload);
             if (confirmed)
                 Screen.Answer("Yes");
-            Ui.Later();
             Ui.Tap("Save");
             Ui.Wait<MainPage>();
         }
@@ -148,7 +144,6 @@ namespace HHDApp.Tests
             Ui.Type("Starting delay", "2");
             Ui.Type("Test duration", "6");
             Ui.Pick("Display 1", "Real Time");
-            Ui.Later();
             Ui.Tap("Save");
             Ui.Wait<ManageSettingsPage>();
 
@@ -160,11 +155,9 @@ namespace HHDApp.Tests
             Ui.Choose<HHDSettingOption>(s => s.SettingNumber == 5);
             Ui.Wait<SettingPage>();
             Screen.Answer("Yes");
-            Ui.Later();
             Ui.Tap("Restore Defaults");
             Ui.Type("Name", "Custom Settings 5");
             Ui.Type("Abbreviation", "Custm5");
-            Ui.Later();
             Ui.Tap("Save");
             Ui.Wait<ManageSettingsPage>();
 
@@ -188,7 +181,6 @@ namespace HHDApp.Tests
 
             var setting = (SettingViewModel)Ui.Top().BindingContext;
             Assert.Equal(("Custom Settings 2", "Custm2"), (setting.Name, setting.Abbreviation));
-            Ui.Later();
             Ui.Tap("Save");
             Ui.Wait<ManageSettingsPage>();
             Assert.Equal("Custom Settings 2", Settings().Single(s => s.SettingNumber == 2).Name);
@@ -214,7 +206,6 @@ namespace HHDApp.Tests
         [Fact]
         public void SettingsAreSynchronizedWithTheHhd()
         {
-            Ui.Later();
             Ui.Connect(app.Dynamometer);
             var seeded = Settings();
             Store(new[] { Renamed(3, "Grip strength") });
@@ -254,7 +245,6 @@ namespace HHDApp.Tests
         [Fact]
         public void AppSettingsAreStoredAndTheUnitsAlsoChangeOnTheHhd()
         {
-            Ui.Later();
             Ui.Connect(app.Dynamometer);
             var seeded = Settings();
 
@@ -279,7 +269,6 @@ namespace HHDApp.Tests
             Ui.Wait<AppSettingsPage>();
             Ui.Switch("Legacy download", true);
 
-            Ui.Later();
             Ui.Tap("Back");
 
             Ui.WaitForLog("[alert] Warning: Going back will lose any unsaved changes. Proceed? [Yes / No] -> No");
@@ -308,7 +297,6 @@ namespace HHDApp.Tests
         [Fact]
         public void UnitsThatDifferOnConnectAreSettledAsChosen()
         {
-            Ui.Later();
             Ui.Connect(app.Dynamometer);
             var seeded = Settings();
 

@@ -36,7 +36,8 @@ namespace HHDApp.Tests
         {
             string last = Ui.Unique("Add");
             Ui.Home();
-            Ui.TapFor<SubjectPage>("Add Subject");
+            Ui.Tap("Add Subject");
+            Ui.Wait<SubjectPage>();
             Ui.Type("Last Name", last);
             Ui.Type("First Name", "Ann");
             Ui.Type("More Info", "left-handed");
@@ -80,7 +81,8 @@ namespace HHDApp.Tests
             Ui.StoreSubject(last, "Bo", "twin A");
             int subjects = Phone.Run(() => SubjectRepository.Instance.GetAll().Count());
             Ui.Home();
-            Ui.TapFor<SubjectPage>("Add Subject");
+            Ui.Tap("Add Subject");
+            Ui.Wait<SubjectPage>();
             Ui.Type("Last Name", last);
             Ui.Type("First Name", "Bo");
             Ui.Type("More Info", "twin A");
@@ -88,8 +90,10 @@ namespace HHDApp.Tests
             Ui.WaitForLog("[alert] Duplicate Subject: This subject is identical to another subject.");
 
             Screen.Answer("Yes");
-            Ui.TapFor<MainPage>("Back");
-            Ui.TapFor<SubjectPage>("Add Subject");
+            Ui.Tap("Back");
+            Ui.Wait<MainPage>();
+            Ui.Tap("Add Subject");
+            Ui.Wait<SubjectPage>();
             Ui.Type("Last Name", last);
             Ui.Tap("Save");
             Ui.WaitForLog("[toast] Enter missing subject information and try again");
@@ -106,7 +110,8 @@ namespace HHDApp.Tests
             Ui.StoreSubject(last, "Cleo");
             Ui.StoreSubject(Ui.Unique("Other"), "Cleo");
             Ui.Home();
-            Ui.TapFor<ManageSubjectsPage>("Manage Subjects");
+            Ui.Tap("Manage Subjects");
+            Ui.Wait<ManageSubjectsPage>();
             Ui.Type("Search subjects", last.Substring(3) + ", cl");
 
             Assert.Equal(new[] { last + ", Cleo" }, Ui.Items<SubjectAutoCompleteItem>().Select(s => s.Name));
@@ -129,7 +134,8 @@ namespace HHDApp.Tests
             var oldest = Ui.StoreResult(subject, grip, custom, DateTime.Now.AddDays(-200), 7, 17, 12);
             Ui.StoreResult(Ui.StoreSubject(Ui.Unique("Else")), grip, standard, DateTime.Now, 1, 2);
             Ui.Home();
-            Ui.TapFor<ManageSubjectsPage>("Manage Subjects");
+            Ui.Tap("Manage Subjects");
+            Ui.Wait<ManageSubjectsPage>();
             Ui.Choose<SubjectAutoCompleteItem>(s => s.MySubject.Id == subject.Id);
             Ui.Wait<SubjectResultsPage>();
             int[] Listed() => Ui.Items<HHDResultListItem>().Select(r => r.Result.Id).ToArray();
@@ -149,7 +155,8 @@ namespace HHDApp.Tests
             Ui.Choose<HHDResultListItem>(r => r.Result.Id == older.Id);
             var opened = Ui.Wait<TrialResultPage>();
             Assert.Equal(knee.Name, Phone.Run(() => ((TrialResultViewModel)opened.BindingContext).MuscleGroupName));
-            Ui.TapFor<SubjectResultsPage>("Back");
+            Ui.Tap("Back");
+            Ui.Wait<SubjectResultsPage>();
 
             Screen.Answer("Yes");
             Ui.TapInRow<HHDResultListItem>(r => r.Result.Id == older.Id, "Delete");
@@ -173,7 +180,8 @@ namespace HHDApp.Tests
             var subject = Ui.StoreSubject(Ui.Unique("Dates"));
             var result = Ui.StoreResult(subject, Ui.StoreMuscleGroup(Ui.Unique("Grip")), Ui.Setting(null), DateTime.Now.AddDays(-3), 10, 20);
             Ui.Home();
-            Ui.TapFor<ManageSubjectsPage>("Manage Subjects");
+            Ui.Tap("Manage Subjects");
+            Ui.Wait<ManageSubjectsPage>();
             Ui.Choose<SubjectAutoCompleteItem>(s => s.MySubject.Id == subject.Id);
             Ui.Wait<SubjectResultsPage>();
 

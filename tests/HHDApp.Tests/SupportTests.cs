@@ -33,7 +33,6 @@ namespace HHDApp.Tests
             Ui.Wait<MainPage>();
 
             var name = "Ada " + Guid.NewGuid().ToString("N");
-            Ui.Pause();
             Ui.Menu("Contact Support");
             Ui.Wait<ContactSupportPage>();
             FillIn(name, "ada@example.com");

@@ -33,15 +33,15 @@ namespace HHDApp.Tests
         {
             string name = Ui.Unique("Trial ");
             using var connected = Ui.ConnectedFor(app.Dynamometer);
-            Ui.TapUnhurried("Add Subject");
+            Ui.Tap("Add Subject");
             Ui.Wait<SubjectPage>();
             Ui.EnterAfter("Last Name", name);
             Ui.EnterAfter("First Name", "Ann");
-            Ui.TapUnhurried("Save");
+            Ui.Tap("Save");
             Ui.Wait<SubjectResultsPage>();
             using (Ui.WithSetting("Default", s => { s.AutoClear = 0; s.TestDuration = 1; }))
             {
-                Ui.TapUnhurried("New Test");
+                Ui.Tap("New Test");
                 var trial = (RunTrialViewModel)Ui.Wait<RunTrialPage>().BindingContext;
                 Ui.NewMuscleGroupAndSetting("Grip " + name, "Default");
                 app.Dynamometer.ApplyForce(20);
@@ -56,7 +56,7 @@ namespace HHDApp.Tests
                 Assert.Equal(1, first.DurationSeconds, 3);
                 Assert.Equal(Enumerable.Repeat(20.0, 40), Phone.Run(() => Points(first.Id)));
 
-                Ui.TapUnhurried("Clear");
+                Ui.Tap("Clear");
                 Assert.Equal("0 lbf", Ui.TextAfter("Peak"));
                 Assert.Empty(Ui.GraphForces());
 
@@ -65,7 +65,7 @@ namespace HHDApp.Tests
                 Ui.WaitFor(() => trial.ClearAndDeleteEnabled, "the second trial to end");
                 var second = Phone.Run(() => Results(r => r.SubjectId == subjectId)).Single(r => r.Id != first.Id);
                 Screen.Answer("Yes");
-                Ui.TapUnhurried("Delete");
+                Ui.Tap("Delete");
                 Ui.WaitForLog("[alert] Confirm Deletion");
                 Ui.WaitFor(() => Results(r => r.SubjectId == subjectId).Count == 1 && Points(second.Id).Count == 0, "the second trial deleted");
                 Assert.Equal(40, Phone.Run(() => Points(first.Id)).Count);
@@ -80,7 +80,7 @@ namespace HHDApp.Tests
             using var connected = Ui.ConnectedFor(app.Dynamometer);
             using (Ui.WithSetting("Default", s => { s.AutoClear = 1; s.TestDuration = 5; s.UsesStopForceThreshold = 1; s.StopForceThresholdPounds = 0; }))
             {
-                Ui.TapUnhurried("Begin Quick Test");
+                Ui.Tap("Begin Quick Test");
                 var trial = (RunTrialViewModel)Ui.Wait<RunTrialPage>().BindingContext;
                 Ui.NewMuscleGroupAndSetting(muscleGroup, "Default");
                 app.Dynamometer.ApplyForce(0);
@@ -112,7 +112,7 @@ namespace HHDApp.Tests
             using var connected = Ui.ConnectedFor(app.Dynamometer);
             using (Ui.WithSetting("Default", s => { s.StartType = "TimeDelay"; s.StartTimeDelaySeconds = 0; s.UsesDynamometerButtons = 1; s.TestDuration = 1; }))
             {
-                Ui.TapUnhurried("Begin Quick Test");
+                Ui.Tap("Begin Quick Test");
                 var manager = ((RunTrialViewModel)Ui.Wait<RunTrialPage>().BindingContext).TrialManager;
                 Ui.NewMuscleGroupAndSetting(muscleGroup, "Default");
                 Ui.WaitUntilQuiet(app.Dynamometer);
@@ -147,7 +147,7 @@ namespace HHDApp.Tests
             Ui.Tap("Disconnect");
             Ui.WaitFor(() => !manager.CurrentSelectedDevice.IsConnected && !app.Dynamometer.IsConnected, "the dynamometer disconnected");
             int before = Phone.Run(() => Results(r => true)).Count;
-            Ui.TapUnhurried("Begin Quick Test");
+            Ui.Tap("Begin Quick Test");
             Ui.Wait<RunTrialPage>();
             Ui.NewMuscleGroupAndSetting(Ui.Unique("Lift "), "Default");
 
@@ -172,13 +172,13 @@ namespace HHDApp.Tests
             Assert.Null(stored.SubjectId);
 
             Ui.Home();
-            Ui.TapUnhurried("Manage Quick Tests");
+            Ui.Tap("Manage Quick Tests");
             var list = (ManageQuickTestsViewModel)Ui.Wait<ManageQuickTestsPage>().BindingContext;
             Assert.Contains(Ui.Items<HHDResultListItem>(), i => i.Result.Id == stored.Id);
             Ui.SelectAfter("Muscle Group", description);
             Ui.WaitFor(() => list.Results.Select(i => i.Result.Id).SequenceEqual(new[] { stored.Id }), "only the quick test listed");
 
-            Ui.TapUnhurried("Email Results");
+            Ui.Tap("Email Results");
 
             var (mail, attachments) = Ui.NewestMail();
             Assert.Contains("QuickTest results", mail);
@@ -194,7 +194,7 @@ namespace HHDApp.Tests
             RunQuickTest(description, 40);
             var stored = Phone.Run(() => Results(r => r.Description == description)).Single();
             Ui.Home();
-            Ui.TapUnhurried("Manage Quick Tests");
+            Ui.Tap("Manage Quick Tests");
             Ui.Wait<ManageQuickTestsPage>();
 
             Ui.Choose<HHDResultListItem>(i => i.Result.Id == stored.Id);
@@ -204,14 +204,14 @@ namespace HHDApp.Tests
             Assert.Contains(Phone.Run(() => Ui.Visible().ToList()), e => e is Label l && l.Text == "Test duration: 1 s");
             Assert.Equal(Enumerable.Repeat(40.0, 40), Ui.GraphForces());
 
-            Ui.TapUnhurried("Email");
+            Ui.Tap("Email");
             var csv = Assert.Single(Ui.NewestMail().Attachments);
             Assert.Contains("\"Description\",\"" + description + "\"", csv);
             Assert.Contains("0.025,40,,", csv);
             Assert.Equal(40, csv.Split('\n').Count(line => line.TrimEnd('\r').EndsWith(",40,,")));
 
             Screen.Answer("Yes");
-            Ui.TapUnhurried("Delete");
+            Ui.Tap("Delete");
             Ui.Wait<ManageQuickTestsPage>();
             Assert.Empty(Phone.Run(() => Results(r => r.Id == stored.Id)));
             Assert.Empty(Phone.Run(() => Points(stored.Id)));
@@ -224,7 +224,7 @@ namespace HHDApp.Tests
         {
             using (Ui.WithSetting("Default", s => { s.AutoClear = 0; s.TestDuration = 1; }))
             {
-                Ui.TapUnhurried("Begin Quick Test");
+                Ui.Tap("Begin Quick Test");
                 var trial = (RunTrialViewModel)Ui.Wait<RunTrialPage>().BindingContext;
                 Ui.NewMuscleGroupAndSetting(description, "Default");
                 Ui.Type("Description", description);

@@ -8,12 +8,6 @@ namespace HHDApp.Tests
 {
     public static partial class Ui
     {
-        /// <summary>
-        /// A while later: the next tap is not taken for a second press of the last button (the
-        /// app ignores a repeat of the same button within a second).
-        /// </summary>
-        public static void Later() => LorsaLio.ApplicationHelpers.CheckForMultiplePresses(nameof(Later));
-
         /// <summary>Picks the item showing this text in the visible picker with this title, or beside the label with it.</summary>
         public static void Pick(string title, string item) => Phone.Run(() =>
         {

@@ -14,18 +14,6 @@ namespace HHDApp.Tests
         /// <summary>A name no other test uses.</summary>
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        /// <summary>
-        /// Taps and waits for the page of type T; taps once more if nothing came, as a user does when
-        /// the app took the tap for a double press of another within its one-second guard.
-        /// </summary>
-        public static T TapFor<T>(string text) where T : Page
-        {
-            Tap(text);
-            if (!Phone.WaitUntil(() => Top() is T, TimeSpan.FromSeconds(1.5)))
-                Tap(text);
-            return Wait<T>();
-        }
-
         /// <summary>A subject stored as the subject page stores one.</summary>
         public static Subject StoreSubject(string lastName, string firstName = "Ann", string moreInfo = "") => Phone.Run(() =>
         {

@@ -23,18 +23,11 @@ namespace HHDApp.Tests
         /// <summary>The text of the first visible label after the label with this text.</summary>
         public static string TextAfter(string label) => Phone.Run(() => AfterLabel<Label>(label)?.Text);
 
-        /// <summary>Taps a while after the last tap (Later), as a user does.</summary>
-        public static void TapUnhurried(string text)
-        {
-            Later();
-            Tap(text);
-        }
-
         /// <summary>Taps the first visible button after the label with this text and answers its action sheet.</summary>
         public static void ChooseFromSheet(string label, string answer)
         {
             Screen.Answer(answer);
-            TapUnhurried(Phone.Run(() => AfterLabel<Button>(label).Text));
+            Tap(Phone.Run(() => AfterLabel<Button>(label).Text));
             WaitForLog("-> " + answer);
         }
 
@@ -51,7 +44,7 @@ namespace HHDApp.Tests
             ChooseFromSheet("Muscle", "Create new Muscle Group");
             Wait<HHDApp.Pages.MuscleGroupPage.MuscleGroupPage>();
             EnterAfter("Name", muscleGroup);
-            TapUnhurried("Save");
+            Tap("Save");
             Wait<HHDApp.Pages.RunTrialPage.RunTrialPage>();
             WaitFor(() => AfterLabel<Button>("Muscle").Text == muscleGroup, muscleGroup + " chosen");
             ChooseFromSheet("Setting", setting);

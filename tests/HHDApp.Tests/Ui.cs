@@ -16,23 +16,9 @@ namespace HHDApp.Tests
     /// </summary>
     public static partial class Ui
     {
-        private static DateTime lastTap;
-
-        /// <summary>
-        /// A user's pace: waits until a second has passed since the last tap, as the app takes a
-        /// second press within a second of the first for a double tap and ignores it.
-        /// </summary>
-        public static void Pause()
-        {
-            var wait = lastTap.AddMilliseconds(1100) - DateTime.UtcNow;
-            if (wait > TimeSpan.Zero)
-                System.Threading.Thread.Sleep(wait);
-        }
-
         /// <summary>Back to the main page with no popup open and nothing pending.</summary>
         public static void Home()
         {
-            Pause();
             Phone.Run(async () =>
             {
                 while (PopupNavigation.Instance.PopupStack.Count > 0)
@@ -64,10 +50,14 @@ namespace HHDApp.Tests
         public static void WaitForLog(string text) =>
             WaitFor(() => Phone.Log.Any(line => line.Contains(text)), "\"" + text + "\" in the log:\n" + string.Join("\n", Phone.Log));
 
-        /// <summary>Taps the visible button with this text, or the tappable view holding a label with it.</summary>
+        /// <summary>
+        /// Taps the visible button with this text, or the tappable view holding a label with it, at
+        /// a user's pace: a second after the last tap, so the app's guard against a double press of
+        /// the same button (within a second) lets it through.
+        /// </summary>
         public static void Tap(string text) => Phone.Run(() =>
         {
-            lastTap = DateTime.UtcNow;
+            LorsaLio.ApplicationHelpers.CheckForMultiplePresses(nameof(Ui));
             var element = Visible().FirstOrDefault(e => e is Button b && b.Text == text)
                 ?? Visible().FirstOrDefault(e => e is Label l && l.Text == text)
                 ?? throw new InvalidOperationException("Nothing shows \"" + text + "\" on " + Top().GetType().Name);
