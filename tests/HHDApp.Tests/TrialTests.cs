@@ -35,8 +35,8 @@ namespace HHDApp.Tests
             using var connected = Ui.ConnectedFor(app.Dynamometer);
             Ui.Tap("Add Subject");
             Ui.Wait<SubjectPage>();
-            Ui.EnterAfter("Last Name", name);
-            Ui.EnterAfter("First Name", "Ann");
+            Ui.Type("Last Name", name);
+            Ui.Type("First Name", "Ann");
             Ui.Tap("Save");
             Ui.Wait<SubjectResultsPage>();
             using (Ui.WithSetting("Default", s => { s.AutoClear = 0; s.TestDuration = 1; }))
@@ -175,7 +175,7 @@ namespace HHDApp.Tests
             Ui.Tap("Manage Quick Tests");
             var list = (ManageQuickTestsViewModel)Ui.Wait<ManageQuickTestsPage>().BindingContext;
             Assert.Contains(Ui.Items<HHDResultListItem>(), i => i.Result.Id == stored.Id);
-            Ui.SelectAfter("Muscle Group", description);
+            Ui.Pick("Muscle Group", description);
             Ui.WaitFor(() => list.Results.Select(i => i.Result.Id).SequenceEqual(new[] { stored.Id }), "only the quick test listed");
 
             Ui.Tap("Email Results");

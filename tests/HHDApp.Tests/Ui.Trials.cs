@@ -13,13 +13,6 @@ namespace HHDApp.Tests
 {
     public static partial class Ui
     {
-        /// <summary>Types into the first visible entry or editor after the label with this text.</summary>
-        public static void EnterAfter(string label, string text) => Phone.Run(() =>
-        {
-            var entry = AfterLabel<InputView>(label) ?? throw new InvalidOperationException("No entry after \"" + label + "\" on " + Top().GetType().Name);
-            entry.Text = text;
-        });
-
         /// <summary>The text of the first visible label after the label with this text.</summary>
         public static string TextAfter(string label) => Phone.Run(() => AfterLabel<Label>(label)?.Text);
 
@@ -31,19 +24,12 @@ namespace HHDApp.Tests
             WaitForLog("-> " + answer);
         }
 
-        /// <summary>Selects the item with this text in the first visible picker after the label.</summary>
-        public static void SelectAfter(string label, string item) => Phone.Run(() =>
-        {
-            var picker = AfterLabel<Picker>(label);
-            picker.SelectedItem = picker.ItemsSource.Cast<object>().First(i => i.ToString() == item);
-        });
-
         /// <summary>On the run trial page: a new muscle group made on its own page, then the setting.</summary>
         public static void NewMuscleGroupAndSetting(string muscleGroup, string setting)
         {
             ChooseFromSheet("Muscle", "Create new Muscle Group");
             Wait<HHDApp.Pages.MuscleGroupPage.MuscleGroupPage>();
-            EnterAfter("Name", muscleGroup);
+            Type("Name", muscleGroup);
             Tap("Save");
             Wait<HHDApp.Pages.RunTrialPage.RunTrialPage>();
             WaitFor(() => AfterLabel<Button>("Muscle").Text == muscleGroup, muscleGroup + " chosen");
