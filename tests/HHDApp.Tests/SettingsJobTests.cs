@@ -187,6 +187,29 @@ namespace HHDApp.Tests
             Ui.NoErrors();
         }
 
+        [Fact]
+        public void MetronomeCadenceSetWithTheSlidersPlusRoundsToTheNextFive()
+        {
+            var seeded = Settings().Single(s => s.SettingNumber == 9);
+            OpenSetting(9);
+            Ui.Pick("Start type", "Time Delay");
+            Ui.Switch("Stopping force", false);
+            Ui.Switch("Metronome", true);
+
+            for (int tap = 0; tap < 3; tap++)
+                Ui.Tap("+");
+
+            var shown = Phone.Run(() => Ui.Visible().OfType<Xamarin.Forms.Label>().Select(l => l.Text).ToList());
+            Assert.Contains("Cadence (65 bpm (0.92s / beat))", shown);
+            Assert.Contains("65", shown);
+            Ui.Tap("Save");
+            Ui.Wait<ManageSettingsPage>();
+            var saved = Settings().Single(s => s.SettingNumber == 9);
+            Assert.Equal((1, 65.0), (saved.UsesMetronome, saved.MetronomeCadenceBpm.Value));
+            Store(new[] { seeded });
+            Ui.NoErrors();
+        }
+
         /// <summary>Manage Settings, "Synchronize with HHD": the comparison's differing rows; then the button pressed and confirmed.</summary>
         private static List<(int, string, string, string)> Synchronize(string button)
         {

@@ -53,10 +53,15 @@ namespace HHDApp.Controls.CustomSlider
                         DecimalPlaces = HighRangeDecimalPlaces.Value;
                     }
                 }
-                // SetValue re-enters this setter through CurrentValueChanged with the same value;
-                // BindableObject raises no change for an equal value, so the recursion stops
-                // there.
-                SetValue(CurrentValueProperty, newValue);
+                // Only a new value is set: setting the one already held would re-enter through
+                // CurrentValueChanged and, with a bound value queued in between, never stop.
+                if (newValue != oldValue)
+                {
+                    SetValue(CurrentValueProperty, newValue);
+                }
+                // A bound source may have changed the value while it was being set (the cadence
+                // snaps to 5 bpm); the slider and label show the value held.
+                newValue = CurrentValue;
                 //SLIDER FRIENDS
                 MainSlider.Value = newValue;
                 // Formatted after DecimalPlaces may have changed above, so the label shows the new
