@@ -37,7 +37,8 @@ namespace LorsaLio.Droid.Controls
                     {
                         // The visible-password variation stops keyboard suggestions on keyboards
                         // that ignore the no-suggestions flag alone.
-                        Control.InputType = Android.Text.InputTypes.TextFlagNoSuggestions |
+                        Control.InputType = Android.Text.InputTypes.ClassText |
+                                            Android.Text.InputTypes.TextFlagNoSuggestions |
                                             Android.Text.InputTypes.TextVariationVisiblePassword;
                     }
                 }

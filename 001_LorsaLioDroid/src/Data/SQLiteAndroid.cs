@@ -41,15 +41,22 @@ namespace LorsaLio.Droid.Data
         static string DatabaseName => ApplicationSpecific.DatabaseNameBase + ApplicationSpecific.DatabaseNameExtension;
 
         /// <summary>
-        /// Not synchronised: two calls made at the same time can each create a connection. A null
-        /// result, when permission is refused, is not cached, so the next call asks again.
+        /// Two calls made at the same time can each create a connection; the first one kept is
+        /// returned to both and the other is closed. A null result, when permission is refused, is
+        /// not cached, so the next call asks again.
         /// </summary>
         public async Task<SQLiteConnection> GetConnection()
         {
             var toReturn = myConnection;
             if (toReturn is null)
             {
-                toReturn = myConnection = await CreateConnection(DatabaseName);
+                toReturn = await CreateConnection(DatabaseName);
+                var kept = System.Threading.Interlocked.CompareExchange(ref myConnection, toReturn, null);
+                if (kept != null)
+                {
+                    toReturn?.Close();
+                    toReturn = kept;
+                }
             }
             return toReturn;
         }

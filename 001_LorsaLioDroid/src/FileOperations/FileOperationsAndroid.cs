@@ -118,6 +118,7 @@ namespace LorsaLio.Droid.FileOperations
                 using (ZipFile zip = new ZipFile())
                 {
                     zip.Password = password;
+                    zip.Encryption = EncryptionAlgorithm.WinZipAes256;
                     foreach (var file in filesToZipFullPaths)
                     {
                         if (File.Exists(file))
