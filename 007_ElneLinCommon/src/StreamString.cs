@@ -54,14 +54,15 @@ namespace ElneLin.Common
             int stringLength = 0;
             for (int bStop = myStringLengthBytes - 1; bStop >= 0; bStop--)
             {
-                //masking and then shifting each byte as it was received is much less complex than keeping track of ONLY the least significant byte each time and subsequent position shifts
+                //shifting each byte as it was received is much less complex than keeping track of ONLY the least significant byte each time and subsequent position shifts
                 //thanks C, parsing raw bytes is always fun
-                stringLength |= (ioStream.ReadByte() & 0xFF) << (8 * bStop);
+                int lengthByte = ioStream.ReadByte();
+                stringLength |= (lengthByte >= 0 ? lengthByte : throw new EndOfStreamException()) << (8 * bStop);
             }
 
-            //Read string using the received length
+            //Read string using the received length, over as many reads as the stream needs
             byte[] inBuffer = new byte[stringLength];
-            var read = ioStream.Read(inBuffer, 0, stringLength);
+            ioStream.ReadExactly(inBuffer, 0, stringLength);
             return streamEncoding.GetString(inBuffer);
 
         }
@@ -69,7 +70,8 @@ namespace ElneLin.Common
         public int WriteString(string outString)
         {
             byte[] outBuffer = streamEncoding.GetBytes(outString);
-            int sendablePrefixLength = Functions.MinOf(outBuffer.Length, myStringMaxLength);
+            //An even count keeps the last UTF-16 character whole when the string is cut to the maximum
+            int sendablePrefixLength = Functions.MinOf(outBuffer.Length, myStringMaxLength & ~1);
             //Send length as the configured number of prefix bytes
             for (int bStop = myStringLengthBytes - 1; bStop >= 0; bStop--)
             {
