@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Android.StandIn;
 using ElroRia;
@@ -30,6 +31,7 @@ using HHDApp.SelectionHelpers;
 using HHDApp.SettingSynchronizer;
 using LorsaLio.AppStructure;
 using LorsaLio.ContactSupport;
+using LorsaLio.Controls;
 using LorsaLio.Data;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
@@ -172,6 +174,38 @@ namespace HHDApp.Tests
                 Assert.NotNull(new BusyPopup("Loading Tests").Content);
 
                 HHDResultRepository.Instance.RemoveById(result.Id);
+            });
+        }
+
+        [Fact]
+        public void NumericEntryKeepsItsDigitLimitsAndReadsItsPeriodOnACommaPhone()
+        {
+            Phone.Run(() =>
+            {
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    var entry = new ValidatedNumericCustomEntry { PlacesBeforeDecimal = 3, PlacesAfterDecimal = 1 };
+                    entry.Text = "123.4";
+                    entry.Text = "1234.5";
+                    Assert.Equal("123.4", entry.Text);
+                    entry.Text = "1234";
+                    Assert.Equal("123.4", entry.Text);
+                    entry.Text = "12.5";
+                    Assert.Equal("12.5", entry.Text);
+
+                    Assert.Equal(12.5, ValidatedNumericCustomEntry.GetNullableDoubleForString(entry.Text));
+                    Assert.Equal(12.5, ValidatedNumericCustomEntry.GetDoubleForString(entry.Text));
+                    entry.Text = ValidatedNumericCustomEntry.GetStringForDouble(2.5);
+                    Assert.Equal("2.5", entry.Text);
+                    entry.Text = ValidatedNumericCustomEntry.GetStringForNullableDouble(7.5, 1);
+                    Assert.Equal("7.5", entry.Text);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
             });
         }
 

@@ -6,6 +6,8 @@ using HHDApp.Pages.EnterPasswordPopup;
 using HHDApp.Pages.MainPage;
 using HHDApp.Pages.ManageMuscleGroupsPage;
 using HHDApp.Pages.ManageQuickTestsPage;
+using HHDApp.Pages.MuscleGroupPage;
+using LorsaLio.AppStructure;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -64,6 +66,23 @@ namespace HHDApp.Tests
             Phone.PressBack();
             Ui.Wait<MainPage>();
             Assert.False(AppSettingRepository.Instance.UseLegacyDownload);
+            Ui.NoErrors();
+        }
+
+        [Fact]
+        public void PagesShownWithoutAViewModelComeAndGoQuietly()
+        {
+            Ui.Home();
+            Phone.Run(async () =>
+            {
+                var navigation = NavigationPageHelper.Instance.MyNavigationPage.Navigation;
+                await navigation.PushAsync(ViewFactory.ViewFor(typeof(MuscleGroupViewModel)));
+                await navigation.PopAsync();
+                await navigation.PushModalAsync(new ModalContentPage());
+                await navigation.PopModalAsync();
+            });
+            Phone.Run(() => { });
+            Assert.IsType<MainPage>(Screen.CurrentPage);
             Ui.NoErrors();
         }
     }

@@ -39,10 +39,9 @@ namespace LorsaLio.AppStructure
         {
             try
             {
-                // Unlike OnAppearing, there is no null check here, so a null BindingContext throws
-                // and goes to HandleException.
+                // As in OnAppearing, a null BindingContext has no subscriptions to clear.
                 base.OnDisappearing();
-                ((ModalBaseViewModel)BindingContext).ClearEventSubscriptions();
+                ((ModalBaseViewModel)BindingContext)?.ClearEventSubscriptions();
             }
             catch (System.Exception e)
             {

@@ -46,7 +46,7 @@ namespace LorsaLio.AppStructure
             try
             {
                 base.OnDisappearing();
-                ((VerifyBackPressBaseViewModel)BindingContext).ClearEventSubscriptions();
+                ((VerifyBackPressBaseViewModel)BindingContext)?.ClearEventSubscriptions();
             }
             catch (Exception e)
             {

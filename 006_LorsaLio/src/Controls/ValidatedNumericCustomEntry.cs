@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Xamarin.Forms;
 
@@ -70,9 +71,9 @@ namespace LorsaLio.Controls
                 return String.Empty;
             }
 
-            // Uses the current culture, as does parsing below, so text round-trips on the same
-            // device.
-            return inDouble.ToString();
+            // Uses the invariant culture, as does parsing below, so the text has the period the
+            // entry validates and round-trips on any device.
+            return inDouble.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -86,7 +87,7 @@ namespace LorsaLio.Controls
                 return 0.0;
             }
 
-            if (!Double.TryParse(inString, out double returnDouble))
+            if (!Double.TryParse(inString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double returnDouble))
             {
                 return 0.0;
             }
@@ -124,7 +125,7 @@ namespace LorsaLio.Controls
                 return String.Empty;
             }
 
-            return inDouble.Value.ToString(formatString);
+            return inDouble.Value.ToString(formatString, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -137,7 +138,7 @@ namespace LorsaLio.Controls
                 return null;
             }
 
-            if(!Double.TryParse(inString, out double returnDouble))
+            if(!Double.TryParse(inString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double returnDouble))
             {
                 return null;
             }
@@ -205,6 +206,11 @@ namespace LorsaLio.Controls
                 // PlacesAfterDecimal+1; three decimals pass when the limit is 3.
                 if (newvalue.Length - nPeriodAt > PlacesAfterDecimal + 1)
                 {//== too many decimals with period
+                    violation = true;
+                }
+                // As without a period, everything before it counts, including a '-' sign.
+                else if (nPeriodAt > PlacesBeforeDecimal)
+                {//== too many digits before the period
                     violation = true;
                 }
             }
