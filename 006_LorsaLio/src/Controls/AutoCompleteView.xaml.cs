@@ -168,15 +168,22 @@ namespace LorsaLio.Controls
 			{
 				SetValue(SuggestionsProperty, value);
 
-				// Setting a space and then an empty string makes the entry always raise
-				// TextChanged, even when it was already empty. That pushes the text into Text, and
-				// FilterItems then runs against the new collection.
-				this.entText.Text = " ";
-				this.entText.Text = "";
+				// The current Text is filtered against the new collection, so what the user typed
+				// stays in the entry.
+				this.FilterItems(this.Text);
 
-				// The handler is attached on every assignment, so any later Add or Remove on the
-				// collection re-runs the filter with the current Text.
-				this.Suggestions.CollectionChanged += SuggestionsCollectionChanged;
+				// The handler is attached once per collection, so any later Add or Remove on the
+				// collection re-runs the filter with the current Text. Without a collection no
+				// suggestion is left.
+				if (this.Suggestions != null)
+				{
+					this.Suggestions.CollectionChanged -= SuggestionsCollectionChanged;
+					this.Suggestions.CollectionChanged += SuggestionsCollectionChanged;
+				}
+				else
+				{
+					this.FilteredSuggestions.Clear();
+				}
 			}
 		}
 
@@ -473,6 +480,12 @@ namespace LorsaLio.Controls
 
 				if (view != null)
 				{
+					// The replaced collection no longer filters this view.
+					if (oldValue is ObservableCollection<IAutoCompleteSearchObject> oldSuggestions)
+					{
+						oldSuggestions.CollectionChanged -= view.SuggestionsCollectionChanged;
+					}
+
 					// This handles the case when the Suggestions value is initally set to null, then when the VM loads
 					// this happens here, so we also have to attach the CollectionChanged event.
 					view.Suggestions = (ObservableCollection<IAutoCompleteSearchObject>)newValue;

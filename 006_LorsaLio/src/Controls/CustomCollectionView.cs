@@ -10,7 +10,7 @@ namespace LorsaLio.Controls
 		public static readonly BindableProperty RelativeMarginProperty =
 			BindableProperty.Create(propertyName: nameof(RelativeMargin),
 				returnType: typeof(RelativeThickness),
-				declaringType: typeof(CustomListView),
+				declaringType: typeof(CustomCollectionView),
 				defaultValue: new RelativeThickness(0),
 				propertyChanged: OnRelativeMarginPropertyChanged);
 

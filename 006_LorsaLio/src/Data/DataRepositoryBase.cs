@@ -47,9 +47,8 @@ namespace LorsaLio.Data
             {
                 lock (DataHelpers.DatabaseLock)
                 {
-                    // Returns a SQLite-net query object, which may not run until the caller
-                    // enumerates it.
-                    return DbConnection.Table<T>();
+                    // The query runs here, under the lock, and not when the caller enumerates.
+                    return DbConnection.Table<T>().ToList();
                 }
             }
             catch (Exception ex)
