@@ -162,7 +162,7 @@ namespace ElroRia
 
         /// <summary>
         /// Sends one byte at a time with an optional delay, for devices that cannot take bursts;
-        /// the mutex keeps two messages from interleaving.
+        /// the mutex keeps two messages from interleaving and is released however the write ends.
         /// </summary>
         protected override bool WriteBytes(byte[] array)
         {
@@ -171,24 +171,28 @@ namespace ElroRia
                 return false;
             }
             writeMutex.WaitOne();
-            for (int i = 0; i < array.Length; i++)
+            try
             {
-                // A lost socket stops the connection; the mutex is released here because this path
-                // returns early.
-                if (socket == null || socket.OutputStream.CanWrite == false)
+                for (int i = 0; i < array.Length; i++)
                 {
-                    Stop();
-                    writeMutex.ReleaseMutex();
-                    return false;
-                }
-                socket.OutputStream.Write(array, i, 1);  // write one byte and wait a little
-                Console.WriteLine("sending byte = " + array[i].ToString("X"));
-                if (BetweenByteDelayMilliseconds > 0)
-                {
-                    Thread.Sleep(BetweenByteDelayMilliseconds);
+                    // A lost socket stops the connection.
+                    if (socket == null || socket.OutputStream.CanWrite == false)
+                    {
+                        Stop();
+                        return false;
+                    }
+                    socket.OutputStream.Write(array, i, 1);  // write one byte and wait a little
+                    Console.WriteLine("sending byte = " + array[i].ToString("X"));
+                    if (BetweenByteDelayMilliseconds > 0)
+                    {
+                        Thread.Sleep(BetweenByteDelayMilliseconds);
+                    }
                 }
             }
-            writeMutex.ReleaseMutex();
+            finally
+            {
+                writeMutex.ReleaseMutex();
+            }
             return true;
         }
 

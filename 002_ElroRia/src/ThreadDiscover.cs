@@ -9,7 +9,7 @@ namespace ElroRia
 {
     /// <summary>
     /// Run only registers the receiver and starts discovery; results arrive later through
-    /// broadcasts, not on this thread.
+    /// broadcasts, not on this thread, unless discovery cannot start.
     /// </summary>
     public class ThreadDiscover : Thread
     {
@@ -18,6 +18,7 @@ namespace ElroRia
         private readonly Context ctxt;
         private List<BluetoothDevice> deviceList = new List<BluetoothDevice>();
         private ReceiverDiscovery receiver;
+        private bool skipCancelledFinish;
 
         public ThreadDiscover(Context ctxt)
         {
@@ -37,17 +38,27 @@ namespace ElroRia
             ctxt.RegisterReceiver(receiver, filter2);
             receiver.DeviceFound += ReceiverDeviceFound;
             receiver.DiscoveryComplete += ReceiverDiscoveryComplete;
-            // A running scan is cancelled so a fresh one starts and its finish event belongs to
-            // this run.
+            // A running scan is cancelled so a fresh one starts; the cancelled scan's finish
+            // event still reaches the receiver and is skipped, so only this run's finish counts.
             if (myBluetoothClient.IsDiscovering)
             {
+                skipCancelledFinish = true;
                 myBluetoothClient.CancelDiscovery();
             }
-            myBluetoothClient.StartDiscovery();
+            // A scan that cannot start never broadcasts its finish, so this run finishes here.
+            if (!myBluetoothClient.StartDiscovery())
+            {
+                ReceiverDiscoveryComplete(this, EventArgs.Empty);
+            }
         }
 
         private void ReceiverDiscoveryComplete(object sender, EventArgs e)
         {
+            if (skipCancelledFinish)
+            {
+                skipCancelledFinish = false;
+                return;
+            }
             DiscoverComplete?.Invoke(deviceList);
             System.Console.WriteLine($"Discovery Complete. Found devices: {deviceList.Count}");
             // Unregisters after reporting, so each ThreadDiscover serves a single discovery.

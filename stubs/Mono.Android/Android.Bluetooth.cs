@@ -21,7 +21,11 @@ namespace Android.Bluetooth
     {
         public const string ActionDiscoveryFinished = "android.bluetooth.adapter.action.DISCOVERY_FINISHED";
 
+        /// <summary>How long a scan goes on after it has found the devices in range, unless cancelled.</summary>
+        private const int ScanMilliseconds = 1000;
+
         private readonly Dictionary<string, BluetoothDevice> devices = new Dictionary<string, BluetoothDevice>();
+        private int scans;
 
         public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
 
@@ -61,26 +65,35 @@ namespace Android.Bluetooth
             }
         }
 
-        /// <summary>Broadcasts ActionFound for each device in range, then ActionDiscoveryFinished, off the calling thread.</summary>
+        /// <summary>
+        /// Broadcasts ActionFound for each device in range, then a moment later ActionDiscoveryFinished,
+        /// off the calling thread. A discovery already in progress is cancelled first and ends with
+        /// its own ActionDiscoveryFinished broadcast.
+        /// </summary>
         public bool StartDiscovery()
         {
             List<BluetoothDevice> inRange;
+            bool cancelled;
+            int scan;
             lock (devices)
             {
-                if (IsDiscovering)
-                    return false;
+                cancelled = IsDiscovering;
                 IsDiscovering = true;
+                scan = ++scans;
                 inRange = devices.Values.Where(d => d.InRange).ToList();
             }
             new Thread(() =>
             {
+                if (cancelled)
+                    Broadcast(new Intent(ActionDiscoveryFinished));
                 foreach (var device in inRange)
                 {
-                    if (!IsDiscovering)
+                    if (!IsDiscovering || scans != scan)
                         return;
                     Broadcast(new Intent(BluetoothDevice.ActionFound).PutExtra(BluetoothDevice.ExtraDevice, device));
                 }
-                FinishDiscovery();
+                Thread.Sleep(ScanMilliseconds);
+                FinishDiscovery(scan);
             }) { IsBackground = true }.Start();
             return true;
         }
@@ -88,16 +101,22 @@ namespace Android.Bluetooth
         /// <summary>A discovery in progress ends with its ActionDiscoveryFinished broadcast.</summary>
         public bool CancelDiscovery()
         {
-            if (IsDiscovering)
-                new Thread(FinishDiscovery) { IsBackground = true }.Start();
-            return true;
-        }
-
-        private void FinishDiscovery()
-        {
+            int scan;
             lock (devices)
             {
                 if (!IsDiscovering)
+                    return true;
+                scan = scans;
+            }
+            new Thread(() => FinishDiscovery(scan)) { IsBackground = true }.Start();
+            return true;
+        }
+
+        private void FinishDiscovery(int scan)
+        {
+            lock (devices)
+            {
+                if (!IsDiscovering || scans != scan)
                     return;
                 IsDiscovering = false;
             }
@@ -220,9 +239,14 @@ namespace Android.Bluetooth
         }
     }
 
-    /// <summary>Read blocks until bytes come; once closed, Read and Write throw Java.IO.IOException.</summary>
+    /// <summary>
+    /// Read blocks until bytes come; Write blocks while the pipe holds Capacity bytes not yet read;
+    /// once closed, Read and Write (a blocked one too) throw Java.IO.IOException.
+    /// </summary>
     internal class BytePipe
     {
+        private const int Capacity = 1024;
+
         private readonly Queue<byte> bytes = new Queue<byte>();
         private bool closed;
 
@@ -246,6 +270,7 @@ namespace Android.Bluetooth
                 int n = 0;
                 while (n < count && bytes.Count > 0)
                     buffer[offset + n++] = bytes.Dequeue();
+                Monitor.PulseAll(bytes);
                 return n;
             }
         }
@@ -254,10 +279,17 @@ namespace Android.Bluetooth
         {
             lock (bytes)
             {
-                if (closed)
-                    throw new Java.IO.IOException("Broken pipe");
                 for (int i = 0; i < count; i++)
+                {
+                    while (bytes.Count == Capacity && !closed)
+                    {
+                        Monitor.PulseAll(bytes);
+                        Monitor.Wait(bytes);
+                    }
+                    if (closed)
+                        throw new Java.IO.IOException("Broken pipe");
                     bytes.Enqueue(buffer[offset + i]);
+                }
                 Monitor.PulseAll(bytes);
             }
         }

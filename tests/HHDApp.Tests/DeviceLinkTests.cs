@@ -92,6 +92,45 @@ namespace HHDApp.Tests
             Assert.DoesNotContain(found, d => d.Address == other.Address);
         }
 
+        [Fact]
+        public void DiscoveryWhileAnotherScanRunsListsDevicesInRange()
+        {
+            Android.App.Application.Context ??= new Android.App.Activity();
+            var hhd = new Dynamometer("HHD-01165A-0043");
+            hhd.PutInRange(bonded: false);
+            // A scan someone else started, e.g. the phone's Bluetooth settings, is still going.
+            Android.Bluetooth.BluetoothAdapter.DefaultAdapter.StartDiscovery();
+
+            manager.DiscoverDevices(new List<string> { "01165A" }, false, true, false);
+
+            var found = Next<DiscoverCompleteEventArgs>().DiscoveredDevices;
+            Assert.Contains(found, d => d.Address == hhd.Address && d.Name == hhd.Name && !d.IsPaired);
+        }
+
+        [Fact]
+        public async Task LinkDroppingMidMessageLeavesTheNextMessageFree()
+        {
+            // A device that takes the link but reads nothing, so a long message fills the link and
+            // waits part way through until the link drops.
+            var device = Android.Bluetooth.BluetoothAdapter.DefaultAdapter.PutInRange("00:11:65:B0:00:01", "HHD-01165A-0044", true, stream => { });
+            Assert.True(await Task.Run(() => manager.AddBluetoothDevice(new MobileBluetoothDevice(device.Address, device.Name, true), 0)));
+            Assert.Equal(Status.Connecting, Next<DevComPassthroughStatusNotification>().StatusNotification);
+            var success = Next<DevComPassthroughStatusNotification>();
+            Assert.Equal(Status.ConnectSuccess, success.StatusNotification);
+            int key = success.DeviceKey;
+            var longMessage = Task.Run(() => manager.SendMessage(key, 0x70, new byte[4000]));
+            await Task.Delay(1000);
+            Assert.False(longMessage.IsCompleted);
+            var nextMessage = Task.Run(() => manager.SendMessage(key, 0x61, null));
+            await Task.Delay(500);
+
+            device.GoOutOfRange();
+
+            await Assert.ThrowsAsync<Java.IO.IOException>(() => longMessage);
+            Assert.Same(nextMessage, await Task.WhenAny(nextMessage, Task.Delay(TimeSpan.FromSeconds(10))));
+            Assert.Equal(Status.Disconnected, Next<DevComPassthroughStatusNotification>().StatusNotification);
+        }
+
         /// <summary>Connects the HHD, checks Connecting then ConnectSuccess come next, and returns its key.</summary>
         private async Task<int> Connect(Dynamometer hhd)
         {
