@@ -700,7 +700,7 @@ namespace ElroRia
             {
                 ResetLastActivityTime();
             }
-            if (!SendMessage(messageId, payload))
+            if (!SendMessage(messageId, payload, isBatteryCheckOrPing))
             {
                 ExpectedMessageType = null;
                 IsExpectedMessageTypeReceived = false;
@@ -974,6 +974,8 @@ namespace ElroRia
             int batteryCheckIntervalSeconds = 60;
 
             timerRunning = true;
+            // A ping left unanswered by an earlier connection does not count against this one.
+            waitingForPingResponse = false;
             DateTime now = DateTime.UtcNow;
             if (BatteryMessageId != null)
             {

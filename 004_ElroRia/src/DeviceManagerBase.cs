@@ -34,7 +34,7 @@ namespace ElroRia
             }
             catch (Exception ex)
             {
-                if (!AppSpecific.CallBackMethods.HandleException(ex))
+                if (AppSpecific.CallBackMethods?.HandleException(ex) != true)
                 {
                     throw;
                 }
@@ -52,7 +52,7 @@ namespace ElroRia
                 manager.HandleDisconnect();
             }
 
-            CommunicationManager.Stop();
+            CommunicationManager?.Stop();
         }
 
         private void StatusNotificationReceived(object sender, StatusNotificationEventArgs e)
@@ -78,17 +78,17 @@ namespace ElroRia
             {
                 // A Disconnected notification from an unknown key is dropped so it cannot
                 // disconnect the most recent device. Other notifications from unknown keys go to
-                // MostRecentDevice, which must be set.
+                // MostRecentDevice, and are dropped while none is set.
                 if (e.PassthroughNotification.StatusNotification == DevComPassthroughStatusNotification.StatusNotifications.Disconnected)
                 {
-                    Console.WriteLine($"Disconnect notification received from unknown device. Not being passed on!!! Most Recent device is: {MostRecentDevice.SerialString}");
+                    Console.WriteLine($"Disconnect notification received from unknown device. Not being passed on!!! Most Recent device is: {MostRecentDevice?.SerialString}");
                     return;
                 }
 
-                Console.WriteLine($"Device manager notification received from unknown device. Being passed on to: {MostRecentDevice.SerialString}");
+                Console.WriteLine($"Device manager notification received from unknown device. Being passed on to: {MostRecentDevice?.SerialString}");
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    MostRecentDevice.HandleStatusNotification(e);
+                    MostRecentDevice?.HandleStatusNotification(e);
                 });
             }
         }

@@ -28,8 +28,7 @@ namespace ElroRia
         }
 
         /// <summary>
-        /// Devices are equal when address and HID flag match. GetHashCode still uses object
-        /// identity, so equal devices can hash differently in dictionaries and hash sets.
+        /// Devices are equal when address and HID flag match; GetHashCode uses the same two values.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -42,7 +41,7 @@ namespace ElroRia
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (Address, IsHidConnection).GetHashCode();
         }
     }
 }
