@@ -1,13 +1,18 @@
+using System.Globalization;
 using System.Linq;
 using Android.StandIn;
 using ElroRia;
 using HHDApp.Database.Repositories;
 using HHDApp.Devices;
 using HHDApp.Pages.DeviceListPage;
+using HHDApp.Pages.ForceUnitsDifferPopup;
 using HHDApp.Pages.MainPage;
+using HHDApp.Pages.RunTrialPage;
+using HHDApp.SelectionHelpers;
 using HhdSimulator;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace HHDApp.Tests
@@ -95,6 +100,65 @@ namespace HHDApp.Tests
             Assert.Single(Phone.Log, line => line.StartsWith("[toast] Failed to establish connection"));
             Ui.NoErrors();
         }
+
+        [Fact]
+        public void DynamometerSwitchedOffWhileTheUnitsAreSettledLeavesNoBusyPopup()
+        {
+            Ui.Connect(app.Dynamometer);
+            Ui.Tap("Disconnect");
+            Ui.WaitFor(() => !Manager.CurrentSelectedDevice.IsConnected, "the HHD disconnected");
+            SetAppUnits(ForceUnitsEnum.Newtons);
+            try
+            {
+                Ui.Tap("Connect");
+                var choice = (ForceUnitsDifferViewModel)Ui.Wait<ForceUnitsDifferPopup>().BindingContext;
+                app.Dynamometer.SwitchOff();
+                Ui.WaitFor(() => !Manager.CurrentSelectedDevice.IsConnected, "the link dropped");
+
+                Ui.Tap(choice.SelectDynoDataString);
+
+                Ui.WaitFor(() => Screen.Popups.Count == 0, "the busy popup closed");
+            }
+            finally
+            {
+                app.Dynamometer.PutInRange();
+                SetAppUnits(ForceUnitsEnum.Pounds);
+            }
+            Ui.Connect(app.Dynamometer);
+        }
+
+        [Fact]
+        public void ForceReadingsAreTakenAlikeWhereTheDecimalSeparatorIsAComma()
+        {
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            using var connected = Ui.ConnectedFor(app.Dynamometer);
+            using (Ui.WithSetting("Default", s => { s.AutoClear = 0; s.TestDuration = 1; }))
+            {
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    Ui.Tap("Begin Quick Test");
+                    var trial = (RunTrialViewModel)Ui.Wait<RunTrialPage>().BindingContext;
+                    Ui.NewMuscleGroupAndSetting(Ui.Unique("Comma "), "Default");
+                    app.Dynamometer.ApplyForce(12.5);
+                    Ui.Tap("Start");
+                    Ui.WaitFor(() => trial.ClearAndDeleteEnabled, "the quick test to end");
+                }
+                finally
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = culture;
+                }
+                Assert.Equal(Enumerable.Repeat(12.5, 40), Ui.GraphForces());
+            }
+            Ui.NoErrors();
+        }
+
+        private static void SetAppUnits(ForceUnitsEnum units) => Phone.Run(() =>
+        {
+            var setting = AppSettingRepository.Instance.RetrieveSetting();
+            setting.ForceUnits = units.GetDatabaseStringForForceUnits();
+            AppSettingRepository.Instance.SaveAndUpdateGlobalVariables(setting);
+        });
 
         /// <summary>Connected, the settings compared and the busy popup closed.</summary>
         private static void WaitUntilConnectedAndCompared() => Ui.WaitFor(() =>

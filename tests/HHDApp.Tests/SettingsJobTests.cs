@@ -252,6 +252,29 @@ namespace HHDApp.Tests
             Ui.NoErrors();
         }
 
+        [Fact]
+        public void SynchronizingWithTheHhdSwitchedOffLeavesNoBusyPopup()
+        {
+            Ui.Connect(app.Dynamometer);
+            Open("Manage Settings");
+            Ui.Wait<ManageSettingsPage>();
+            app.Dynamometer.SwitchOff();
+            try
+            {
+                Ui.WaitFor(() => !DeviceManager.Instance.HandHeldDynamometer.IsConnected, "the link dropped");
+
+                Ui.Tap("Synchronize with HHD");
+
+                Ui.WaitForLog("[popup] HHDApp.Pages.BusyPopup");
+                Ui.WaitFor(() => Screen.Popups.Count == 0, "the busy popup closed");
+            }
+            finally
+            {
+                app.Dynamometer.PutInRange();
+            }
+            Ui.Connect(app.Dynamometer);
+        }
+
         private static HHDSettingOption Renamed(int number, string name)
         {
             var setting = Settings().Single(s => s.SettingNumber == number);

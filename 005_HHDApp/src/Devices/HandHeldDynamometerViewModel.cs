@@ -16,6 +16,7 @@ using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -346,10 +347,10 @@ namespace HHDApp.Devices
         public async Task SendGlobalForceUnits(ForceUnitsEnum forceUnits)
         {
             ShouldSkipBatteryCheck = true;
-            // Nothing can be sent until a global setting has been received. This return leaves
-            // ShouldSkipBatteryCheck set to true.
+            // Nothing can be sent until a global setting has been received.
             if (GlobalSettingsPayload == null)
             {
+                ShouldSkipBatteryCheck = false;
                 return;
             }
 
@@ -426,6 +427,8 @@ namespace HHDApp.Devices
 
         public override async Task HandleDiscoverOrConnect(StatusNotificationEventArgs e)
         {
+            bool busyPopupShown = false;
+
             try
             {
                 await base.HandleDiscoverOrConnect(e);
@@ -470,6 +473,7 @@ namespace HHDApp.Devices
                         {
                             await AppMainPageHelper.Instance.AppMainViewModelReference.Navigation.PushPopupAsync(new BusyPopup("Comparing Settings"));
                         });
+                    busyPopupShown = true;
 
                     StoredDeviceId = StoredDeviceRepository.Instance.UpdateStoredDevice("HandHeldDynamometer", 
                         BluetoothDevice.Address, 
@@ -539,6 +543,7 @@ namespace HHDApp.Devices
                             // Closes the "Comparing Settings" busy popup.
                             await AppMainPageHelper.Instance.AppMainViewModelReference.Navigation.PopPopupAsync();
                         });
+                    busyPopupShown = false;
 
                     if (!settingSyncronizationVm.AreAppAndHardwareEqual)
                     {
@@ -558,6 +563,17 @@ namespace HHDApp.Devices
             }
             catch (Exception createOrUpdateException)
             {
+                if (busyPopupShown)
+                {
+                    // A failure during the comparison closes the "Comparing Settings" busy popup
+                    // too, so it does not stay over the app.
+                    Device.BeginInvokeOnMainThread(
+                        async () =>
+                        {
+                            await AppMainPageHelper.Instance.AppMainViewModelReference.Navigation.PopPopupAsync();
+                        });
+                }
+
                 if (!ApplicationHelpersLocal.HandleException(createOrUpdateException))
                 {
                     throw;
@@ -636,7 +652,7 @@ namespace HHDApp.Devices
         private void HandleForceReceived(byte[] payload)
         {
             var forceString = TranslatePayload(payload);
-            double force = Convert.ToDouble(forceString);
+            double force = Convert.ToDouble(forceString, CultureInfo.InvariantCulture);
 
             HandleForceReceived(force);
         }

@@ -56,10 +56,16 @@ namespace HHDApp.SettingSynchronizer
 
                         foreach (SettingComparerViewModel comparer in SettingComparers)
                         {
-                            HHDSettingOption settingToChange = hhdSettings.FirstOrDefault(s => s.SettingNumber == comparer.HardwareSetting.SettingNumber);
+                            HHDSettingOption settingToChange = hhdSettings.FirstOrDefault(s => comparer.HardwareSetting != null && s.SettingNumber == comparer.HardwareSetting.SettingNumber);
+                            // A comparer without a hardware copy, or whose setting number no stored
+                            // setting has, has no row to overwrite and is skipped.
+                            if (settingToChange == null)
+                            {
+                                continue;
+                            }
+
                             // Takes over the stored row's Id so Save updates that row rather than
-                            // inserting a new one. Throws if no stored setting has this setting
-                            // number.
+                            // inserting a new one.
                             comparer.HardwareSetting.Id = settingToChange.Id;
                             HHDSettingOptionRepository.Instance.Save(comparer.HardwareSetting);
                         }
@@ -80,6 +86,8 @@ namespace HHDApp.SettingSynchronizer
             SendAppSettingsCommand = new Command(
                 async (exec) =>
                 {
+                    bool busyPopupShown = false;
+
                     try
                     {
                         Devices.HandHeldDynamometerViewModel hhdDevice = Devices.DeviceManager.Instance.HandHeldDynamometer;
@@ -129,6 +137,7 @@ namespace HHDApp.SettingSynchronizer
                         {
                             await Navigation.PushPopupAsync(new BusyPopup("Sending Settings"));
                         });
+                        busyPopupShown = true;
 
                         foreach (SettingComparerViewModel comparer in SettingComparers)
                         {
@@ -151,9 +160,20 @@ namespace HHDApp.SettingSynchronizer
                             await Navigation.PopPopupAsync();
                             await Navigation.PopPopupAsync();
                         });
+                        busyPopupShown = false;
                     }
                     catch (Exception ex)
                     {
+                        if (busyPopupShown)
+                        {
+                            // A failed send closes the busy popup, so this synchronizer popup can
+                            // still be cancelled.
+                            Device.BeginInvokeOnMainThread(async () =>
+                            {
+                                await Navigation.PopPopupAsync();
+                            });
+                        }
+
                         if (!ApplicationHelpersLocal.HandleException(ex, shouldCrashApp: true))
                         {
                             throw;
@@ -267,8 +287,7 @@ namespace HHDApp.SettingSynchronizer
             if (AppMainPageHelper.RunningOnEmulator)
             {
                 // Emulator only: each setting is paired with the next stored setting as its
-                // hardware copy so the comparers show differences. The last one wraps to index 1,
-                // not 0.
+                // hardware copy so the comparers show differences. The last one wraps to index 0.
                 for (int i = 0; i < hhdSettings.Count; i++)
                 {
                     HHDSettingOption setting = hhdSettings[i];
@@ -281,7 +300,7 @@ namespace HHDApp.SettingSynchronizer
 
                         if (nextIndex == hhdSettings.Count)
                         {
-                            nextIndex = 1;
+                            nextIndex = 0;
                         }
 
                         comparer.HardwareSetting = hhdSettings[nextIndex];

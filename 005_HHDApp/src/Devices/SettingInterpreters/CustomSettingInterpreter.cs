@@ -269,7 +269,13 @@ namespace HHDApp.Devices.SettingInterpreters
 			{
 				startTimeDelay = (double)setting.StartTimeDelaySeconds;
 			}
-			// The delay is not capped; anything above 25.5 s overflows the byte when it is cast.
+
+			// Capped at 25.5 s, so 25.5 * 10 = 255 still fits in one byte.
+			if (startTimeDelay > 25.5)
+			{
+				startTimeDelay = 25.5;
+			}
+
 			payload[8] = (byte)(startTimeDelay * 10);
 			payload[9] = DisplayOptionsEnumHelper.GetByteForDatabaseString(setting.DisplayOne);
 			payload[10] = DisplayOptionsEnumHelper.GetByteForDatabaseString(setting.DisplayTwo);

@@ -236,6 +236,9 @@ namespace HHDApp.Pages.DownloadTestsPage
             this.Results.Clear();
             this.hasNonKpaColumn = false;
             this.hasKpaColumn = false;
+            this.OnPropertyChanged(nameof(this.ShowAllColumns));
+            this.OnPropertyChanged(nameof(this.ShowNonKpaOnlyColumns));
+            this.OnPropertyChanged(nameof(this.ShowKpaOnlyColumns));
         }
 
         /// <summary>

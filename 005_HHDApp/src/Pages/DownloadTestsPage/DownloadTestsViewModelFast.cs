@@ -66,7 +66,11 @@ namespace HHDApp.Pages.DownloadTestsPage
             try
             {
                 if (!this.retrievalCompletedReceived)
+                {
+                    // Set before the pop is awaited, so a call during the pop does not pop again.
+                    this.retrievalCompletedReceived = true;
                     await this.Navigation.PopPopupAsync();
+                }
             }
             catch (Exception)
             {

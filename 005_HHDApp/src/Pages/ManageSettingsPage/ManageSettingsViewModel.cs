@@ -34,10 +34,16 @@ namespace HHDApp.Pages.ManageSettingsPage
 						return;
 					var ssvm = new SettingSynchronizerViewModel();
 					// The busy popup covers the comparison and is popped before the synchronizer
-					// popup is pushed, so the two never stack.
+					// popup is pushed, so the two never stack; a failed comparison pops it too.
 					await Navigation.PushPopupAsync(new BusyPopup("Comparing Settings"));
-					await ssvm.PopulateSettings();
-					await Navigation.PopPopupAsync();
+					try
+					{
+						await ssvm.PopulateSettings();
+					}
+					finally
+					{
+						await Navigation.PopPopupAsync();
+					}
 					await Navigation.PushPopupAsync(ViewFactory.CreatePopupPage(ssvm));
 				}
 				catch (Exception ex)
