@@ -1,16 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Android.StandIn;
 using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
 using HHDApp.Devices;
+using HHDApp.Pages.MainPage;
 using HHDApp.Pages.ManageQuickTestsPage;
+using HHDApp.Pages.ManageSettingsPage;
 using HHDApp.Pages.RunTrialPage;
+using HHDApp.Pages.SettingPage;
 using HHDApp.Pages.SubjectPage;
 using HHDApp.Pages.SubjectResultsPage;
 using HHDApp.Pages.TrialResultPage;
 using HHDApp.SelectionHelpers;
+using HHDApp.Trial;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -219,6 +224,66 @@ namespace HHDApp.Tests
             Ui.NoErrors();
         }
 
+        [Fact]
+        public void MetronomeTrialLeftMidwayBeepsNoMoreAndEndedTrialsTakeNoMoreReadings()
+        {
+            using var connected = Ui.ConnectedFor(app.Dynamometer);
+            using (Ui.WithSetting("Default", s => { s.AutoClear = 0; s.TestDuration = 30; s.UsesStopForceThreshold = 0; s.UsesMetronome = 1; s.MetronomeCadenceBpm = 120; }))
+            {
+                Ui.Tap("Begin Quick Test");
+                var runner = ((RunTrialViewModel)Ui.Wait<RunTrialPage>().BindingContext).TrialManager.TrialRunner;
+                Ui.NewMuscleGroupAndSetting(Ui.Unique("Beat "), "Default");
+                app.Dynamometer.ApplyForce(20);
+                Ui.Tap("Start");
+                Ui.WaitFor(Beeping, "the metronome's beep");
+                Assert.Contains(runner, Phone.Run(ForceHandlers));
+
+                Ui.Tap("Back");
+                Ui.Wait<MainPage>();
+                Ui.WaitFor(() => !Beeping(), "the last beep to end");
+                Assert.False(Phone.WaitUntil(Beeping, TimeSpan.FromSeconds(1.5)), "The metronome beeps on after its trial page was left.");
+                Assert.DoesNotContain(runner, Phone.Run(ForceHandlers));
+            }
+            RunQuickTest(Ui.Unique("Next "), 25);
+            Assert.DoesNotContain(Phone.Run(ForceHandlers), handler => handler is TrialRunActualViewModel);
+            Ui.NoErrors();
+        }
+
+        [Fact]
+        public void ChangingTheSettingWhileTheHhdsStartButtonWaitsEndsThatWait()
+        {
+            string muscleGroup = Ui.Unique("Press ");
+            using var connected = Ui.ConnectedFor(app.Dynamometer);
+            using (Ui.WithSetting("Default", s => { s.StartType = "TimeDelay"; s.StartTimeDelaySeconds = 0; s.UsesDynamometerButtons = 1; s.TestDuration = 1; }))
+            {
+                Ui.Tap("Begin Quick Test");
+                var trial = (RunTrialViewModel)Ui.Wait<RunTrialPage>().BindingContext;
+                Ui.NewMuscleGroupAndSetting(muscleGroup, "Default");
+                Ui.WaitUntilQuiet(app.Dynamometer);
+                Ui.Tap("Start");
+                Ui.WaitFor(() => trial.TrialManager.DynamometerButtonPressFunction == "Start", "the dynamometer's Start button armed");
+
+                Ui.Menu("Manage Settings");
+                Ui.Wait<ManageSettingsPage>();
+                Ui.Choose<HHDSettingOption>(s => s.SettingNumber == null);
+                Ui.Wait<SettingPage>();
+                Ui.Switch("Use HHD buttons", false);
+                Ui.Tap("Save");
+                Ui.Wait<ManageSettingsPage>();
+                Ui.Tap("Back");
+                Ui.Wait<RunTrialPage>();
+
+                Ui.WaitFor(() => !trial.TrialManager.UsesDynamometerButtonsRunning && trial.StartEnabled, "the wait for the HHD's Start button ended");
+                Assert.Contains(Phone.Run(() => Ui.Visible().ToList()), e => e is Label l && l.Text == "HHD button: ");
+                app.Dynamometer.ApplyForce(15);
+                Ui.WaitUntilQuiet(app.Dynamometer);
+                Ui.Tap("Start");
+                Ui.WaitFor(() => trial.ClearAndDeleteEnabled, "the trial to end by time");
+                Assert.Equal(15, Phone.Run(() => QuickTestsOf(muscleGroup)).Single().PeakForcePounds);
+            }
+            Ui.NoErrors();
+        }
+
         /// <summary>A one-second quick test from the main page tile, with its own muscle group.</summary>
         private void RunQuickTest(string description, double force)
         {
@@ -232,6 +297,26 @@ namespace HHDApp.Tests
                 Ui.Tap("Start");
                 Ui.WaitFor(() => trial.ClearAndDeleteEnabled, "the quick test to end");
             }
+        }
+
+        /// <summary>
+        /// Whether the stand-in phone's player of the start and metronome beeps plays one now, at
+        /// full volume (the silent sound a trial screen plays when it opens is left out).
+        /// </summary>
+        private static bool Beeping()
+        {
+            var sounds = DependencyService.Get<LorsaLio.SoundPlayer.IPlaySounds>();
+            var player = sounds.GetType().GetField("startTestPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sounds);
+            var media = (Android.Media.MediaPlayer)player?.GetType().GetField("mediaPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(player);
+            return media != null && media.IsPlaying && media.Volume == 1;
+        }
+
+        /// <summary>The objects whose handlers the connected dynamometer hands its force readings to.</summary>
+        private static List<object> ForceHandlers()
+        {
+            var received = (Delegate)typeof(HandHeldDynamometerViewModel).GetField("ForceReceived", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(DeviceManager.Instance.HandHeldDynamometer);
+            return received?.GetInvocationList().Select(handler => handler.Target).ToList() ?? new List<object>();
         }
 
         private static List<HHDResult> Results(Func<HHDResult, bool> fits) =>

@@ -194,6 +194,12 @@ namespace HHDApp.Trial
 
 			// stop any auto clear trials in case switching to different type
 			StopAutoClearTrials(false);
+			// and any dynamometer button session, which would otherwise keep waiting for Start
+			// under the old setting
+			if (UsesDynamometerButtonsRunning)
+			{
+				StopUsesDynamometerButtonsTrials();
+			}
 			switch (newSetting.StartType.GetStartTypeForDatabaseString())
 			{
 				case StartTypeEnum.ForceThreshold:

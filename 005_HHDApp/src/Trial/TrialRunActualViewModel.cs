@@ -185,12 +185,13 @@ namespace HHDApp.Trial
 
         /// <summary>
         /// HHDDevice can be null here when no device is present, so the stream is stopped only if
-        /// it exists.
+        /// it exists. The force handler is released with the stream; the next run adds it again.
         /// </summary>
         protected override void StopDeviceStream()
         {
             if (HHDDevice != null)
             {
+                HHDDevice.ForceReceived -= HhdDeviceForceReceived;
                 HHDDevice.StopDataStream();
                 HHDDevice.ShouldSkipBatteryCheck = false;
             }

@@ -392,7 +392,8 @@ namespace HHDApp.Trial
         }
 
         /// <summary>
-        /// The loop spins without sleeping until IsTrialCompleted is set by EndTrial.
+        /// The loop spins without sleeping until IsTrialCompleted is set by EndTrial, or until the
+        /// trial stops running without completing (aborted, or the page left).
         /// </summary>
         private void StartBeepTimer()
         {
@@ -405,7 +406,7 @@ namespace HHDApp.Trial
                 beepCounter = 0;
                 nextBeepTime = CalculateNextBeepTime();
 
-                while (IsTrialCompleted == false)
+                while (IsTrialCompleted == false && TrialRunning == true)
                 {
                     if (DateTime.Now > nextBeepTime)
                     {
