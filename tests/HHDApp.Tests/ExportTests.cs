@@ -1,11 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Android.StandIn;
+using HHDApp.Controls.AutoCompleteHelpers;
 using HHDApp.Database.DebugData;
 using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
+using HHDApp.Pages.ManageSubjectsPage;
+using HHDApp.Pages.SubjectResultsPage;
+using HHDApp.Pages.TrialResultPage;
+using HHDApp.SelectionHelpers;
 using LorsaLio.Data;
 using Xunit;
 
@@ -50,6 +56,43 @@ namespace HHDApp.Tests
                     HHDResultRepository.Instance.RemoveById(quickTest.Id);
                 HHDMuscleGroupOptionRepository.Instance.RemoveById(muscle.Id);
             });
+        }
+
+        [Fact]
+        public void ExportsWriteNumbersWithADecimalPointOnAPhoneSetToADecimalComma()
+        {
+            var subject = Ui.StoreSubject(Ui.Unique("Comma"), "Eva");
+            var result = Ui.StoreResult(subject, Ui.StoreMuscleGroup(Ui.Unique("Grip")), Ui.Setting(null), DateTime.Now, 10.5, 20.5, 12.5);
+            var language = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Ui.Home();
+                Ui.Tap("Manage Subjects");
+                Ui.Wait<ManageSubjectsPage>();
+                Ui.Choose<SubjectAutoCompleteItem>(s => s.MySubject.Id == subject.Id);
+                Ui.Wait<SubjectResultsPage>();
+
+                Ui.Tap("Email Results");
+                Ui.WaitForLog("\"DynoData results for ");
+                var table = Assert.Single(Ui.NewestMail().Attachments).Split(Environment.NewLine);
+                Assert.EndsWith(",20.5,14.5,,,0.025", table[1]);
+
+                Ui.Choose<HHDResultListItem>(r => r.Result.Id == result.Id);
+                Ui.Wait<TrialResultPage>();
+                Ui.Tap("Email");
+                Ui.WaitForLog("\"DynoData time-force points for ");
+                var points = Assert.Single(Ui.NewestMail().Attachments).Split(Environment.NewLine);
+                Assert.Contains("\"Peak Force (lbf)\",\"20.5\",,", points);
+                Assert.Contains("\"Peak Time (s)\",\"0.025\",,", points);
+                Assert.Contains("0.025,10.5,,", points);
+                Assert.Contains("0.05,20.5,,", points);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = language;
+            }
+            Ui.NoErrors();
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
@@ -35,11 +36,11 @@ namespace HHDApp.Export
             {
                 result.AppendLine(trial.TestNumber.ToString() + ","
                     + WrapInQuotes(trial.SettingString) + ","
-                    + trial.PeakForceNonKpa.ToString() + ","
-                    + trial.AverageForceNonKpa.ToString() + ","
-                    + trial.PeakForceKpa.ToString() + ","
-                    + trial.AverageForceKpa.ToString() + ","
-                    + trial.PeakForceTime.ToString() + ","
+                    + trial.PeakForceNonKpa?.ToString(CultureInfo.InvariantCulture) + ","
+                    + trial.AverageForceNonKpa?.ToString(CultureInfo.InvariantCulture) + ","
+                    + trial.PeakForceKpa?.ToString(CultureInfo.InvariantCulture) + ","
+                    + trial.AverageForceKpa?.ToString(CultureInfo.InvariantCulture) + ","
+                    + trial.PeakForceTime.ToString(CultureInfo.InvariantCulture) + ","
                     + trial.DateTimeString);
             }
 

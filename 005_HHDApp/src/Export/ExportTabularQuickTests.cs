@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using HHDApp.Database.Models;
@@ -41,11 +42,11 @@ namespace HHDApp.Export
                     + quickTestVm.DateTimeString + ","
                     + WrapInQuotes(quickTestVm.MuscleGroupName) + ","
                     + WrapInQuotes(quickTestVm.SettingUsed.Name) + ","
-                    + quickTestVm.PeakForceNonKpa.ToString() + ","
-                    + quickTestVm.AverageForceNonKpa.ToString() + ","
-                    + quickTestVm.PeakForceKpa.ToString() + ","
-                    + quickTestVm.AverageForceKpa.ToString() + ","
-                    + quickTestVm.PeakForceTime.ToString());
+                    + quickTestVm.PeakForceNonKpa?.ToString(CultureInfo.InvariantCulture) + ","
+                    + quickTestVm.AverageForceNonKpa?.ToString(CultureInfo.InvariantCulture) + ","
+                    + quickTestVm.PeakForceKpa?.ToString(CultureInfo.InvariantCulture) + ","
+                    + quickTestVm.AverageForceKpa?.ToString(CultureInfo.InvariantCulture) + ","
+                    + quickTestVm.PeakForceTime.ToString(CultureInfo.InvariantCulture));
             }
 
             return result.ToString();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using HHDApp.Database;
@@ -46,16 +47,17 @@ namespace HHDApp.Export
 			{
 				var trVM = new TrialResultViewModel (result, data, false);
 				// Text columns are quoted because names may contain commas; the numeric columns
-				// and the date are written unquoted.
+				// (written with a decimal point whatever the phone's language) and the date are
+				// written unquoted.
 				sb.AppendLine(WrapInQuotes(trVM.SubjectString) + "," + 
 					trVM.DateTimeString + "," + 
 					WrapInQuotes(trVM.MuscleGroupName) + "," +
 					WrapInQuotes(trVM.SettingUsed.Name) + "," + 
-					trVM.PeakForceNonKpa.ToString() + "," + 
-					trVM.AverageForceNonKpa.ToString() + "," + 
-					trVM.PeakForceKpa.ToString() + "," + 
-					trVM.AverageForceKpa.ToString() + "," + 
-					trVM.PeakForceTime.ToString());
+					trVM.PeakForceNonKpa?.ToString(CultureInfo.InvariantCulture) + "," + 
+					trVM.AverageForceNonKpa?.ToString(CultureInfo.InvariantCulture) + "," + 
+					trVM.PeakForceKpa?.ToString(CultureInfo.InvariantCulture) + "," + 
+					trVM.AverageForceKpa?.ToString(CultureInfo.InvariantCulture) + "," + 
+					trVM.PeakForceTime.ToString(CultureInfo.InvariantCulture));
 			}
 			return sb.ToString();
 		}

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using HHDApp.Pages.TrialDownloadResultPage;
 using HHDApp.Pages.TrialResultPage;
@@ -68,8 +69,9 @@ namespace HHDApp.Export
 		static string CreateItem(string label, object value)
 		{
 			// Quotes inside the label or value are not escaped, so a value containing a quote
-			// would break the CSV field.
-			return $"\"{label}\",\"{value}\",,";
+			// would break the CSV field. Numbers are written with a decimal point whatever the
+			// phone's language.
+			return FormattableString.Invariant($"\"{label}\",\"{value}\",,");
 		}
 	}
 }

@@ -4,6 +4,7 @@ using HHDApp.SelectionHelpers;
 using LorsaLio.AppStructure;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace HHDApp.Trial
 {
@@ -250,8 +251,8 @@ namespace HHDApp.Trial
         #region Functions
 
         /// <summary>
-        /// Returns "time,force" in the current units for one sample; an index past the end gives a
-        /// lone comma.
+        /// Returns "time,force" in the current units for one sample, with decimal points whatever
+        /// the phone's language; an index past the end gives a lone comma.
         /// </summary>
         public string TimeForceStringForIndex(int timeIndex)
         {
@@ -259,7 +260,7 @@ namespace HHDApp.Trial
             {
                 HHDTimeForcePoint curPoint = DataPoints[timeIndex];
 
-                return (double)curPoint.ElapsedTimeSeconds + "," + ((double?)curPoint.ForcePounds).GetRoundedForceInUnits(forceUnits);
+                return ((double)curPoint.ElapsedTimeSeconds).ToString(CultureInfo.InvariantCulture) + "," + ((double?)curPoint.ForcePounds).GetRoundedForceInUnits(forceUnits)?.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
