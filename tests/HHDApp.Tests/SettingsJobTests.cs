@@ -6,6 +6,7 @@ using HHDApp.Database.Repositories;
 using HHDApp.Devices;
 using HHDApp.Devices.SettingInterpreters;
 using HHDApp.Pages.AppSettingsPage;
+using HHDApp.Pages.ContactSupport;
 using HHDApp.Pages.ForceUnitsDifferPopup;
 using HHDApp.Pages.MainPage;
 using HHDApp.Pages.ManageMuscleGroupsPage;
@@ -95,6 +96,37 @@ namespace HHDApp.Tests
             Assert.IsType<MuscleGroupPage>(Ui.Top());
             Assert.Equal(count, Phone.Run(() => HHDMuscleGroupOptionRepository.Instance.GetAll().Count()));
             Ui.NoErrors();
+        }
+
+        [Fact]
+        public void MuscleGroupOrSettingTheDatabaseRefusesToSaveStaysOpenWithItsEdits()
+        {
+            Open("Manage Muscle Groups");
+            Ui.Wait<ManageMuscleGroupsPage>();
+            Ui.Tap("Add Muscle Group");
+            var page = Ui.Wait<MuscleGroupPage>();
+            Ui.Type("Name", "Refused muscle group");
+            using (Ui.DatabaseWritesLocked())
+            {
+                Ui.Tap("Save");
+                Ui.Wait<ContactSupportPage>();
+            }
+            Assert.Same(page, Ui.PageUnderTop());
+            Assert.Equal("Refused muscle group", Phone.Run(() => ((MuscleGroupViewModel)page.BindingContext).Name));
+            Assert.Null(MuscleGroup("Refused muscle group"));
+
+            OpenSetting(2);
+            var settingPage = Ui.Top();
+            Ui.Type("Name", "Refused setting");
+            using (Ui.DatabaseWritesLocked())
+            {
+                Ui.Tap("Save");
+                Ui.Wait<ContactSupportPage>();
+            }
+            Assert.Same(settingPage, Ui.PageUnderTop());
+            Assert.Equal("Refused setting", Phone.Run(() => ((SettingViewModel)settingPage.BindingContext).Name));
+            Assert.Equal("Custom Settings 2", Settings().Single(s => s.SettingNumber == 2).Name);
+            Ui.Home();
         }
 
         private static List<HHDSettingOption> Settings() =>

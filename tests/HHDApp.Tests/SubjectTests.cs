@@ -5,6 +5,7 @@ using Android.StandIn;
 using HHDApp.Controls.AutoCompleteHelpers;
 using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
+using HHDApp.Pages.ContactSupport;
 using HHDApp.Pages.MainPage;
 using HHDApp.Pages.ManageSubjectsPage;
 using HHDApp.Pages.SubjectPage;
@@ -72,6 +73,28 @@ namespace HHDApp.Tests
                 Assert.Equal(0, db.Table<HHDSettingUsed>().Count(s => s.Id == result.HHDSettingUsedId));
             });
             Ui.NoErrors();
+        }
+
+        [Fact]
+        public void NewSubjectTheDatabaseRefusesToSaveStaysOpenWithItsEdits()
+        {
+            string last = Ui.Unique("Refused");
+            Ui.Home();
+            Ui.Tap("Add Subject");
+            var page = Ui.Wait<SubjectPage>();
+            Ui.Type("Last Name", last);
+            Ui.Type("First Name", "Ann");
+            using (Ui.DatabaseWritesLocked())
+            {
+                Ui.Tap("Save");
+                Ui.Wait<ContactSupportPage>();
+            }
+
+            Assert.Same(page, Ui.PageUnderTop());
+            Assert.Equal(last, Phone.Run(() => ((SubjectViewModel)page.BindingContext).LastName));
+            Assert.Null(Phone.Run(() => Stored(last)));
+            Assert.Single(Phone.Log, line => line.StartsWith("[page] HHDApp.Pages.ContactSupport.ContactSupportPage"));
+            Ui.Home();
         }
 
         [Fact]

@@ -56,6 +56,28 @@ namespace HHDApp.Tests
             return result;
         });
 
+        /// <summary>
+        /// Another connection holds the database's write lock until disposed, as a busy or locked
+        /// database does: the app's writes fail once its wait for the lock runs out; reads work.
+        /// </summary>
+        public static IDisposable DatabaseWritesLocked()
+        {
+            var other = new SQLite.SQLiteConnection(DataHelpers.Connection.DatabasePath);
+            other.Execute("BEGIN IMMEDIATE");
+            return new Restorer(() =>
+            {
+                other.Execute("ROLLBACK");
+                other.Dispose();
+            });
+        }
+
+        /// <summary>The page under the top one, in the app's page stack.</summary>
+        public static Page PageUnderTop() => Phone.Run(() =>
+        {
+            var stack = Application.Current.MainPage.Navigation.NavigationStack;
+            return stack[stack.Count - 2];
+        });
+
         /// <summary>The stored setting option with this number (null: the default setting).</summary>
         public static HHDSettingOption Setting(int? settingNumber) =>
             Phone.Run(() => HHDSettingOptionRepository.Instance.GetAll().First(s => s.SettingNumber == settingNumber));

@@ -254,8 +254,14 @@ namespace HHDApp.Pages.MuscleGroupPage
             try
             {
                 // After the first save MuscleGroupId is set, so saving again on this page updates
-                // that row instead of adding another.
-                MuscleGroupId = HHDMuscleGroupOptionRepository.Instance.Save(muscleGroupOption);
+                // that row instead of adding another. A failed save returns -1 (already reported):
+                // the id is kept and false returned, so the page stays with its edits.
+                int savedId = HHDMuscleGroupOptionRepository.Instance.Save(muscleGroupOption);
+                if (savedId == -1)
+                {
+                    return false;
+                }
+                MuscleGroupId = savedId;
 
                 if (MuscleGroupId != null)
                 {
@@ -264,10 +270,10 @@ namespace HHDApp.Pages.MuscleGroupPage
             }
             catch (Exception e)
             {
-                // A handled exception still returns true, so the caller pops the page even though
-                // nothing was saved.
+                // A handled exception returns false, so the caller keeps the page and its edits,
+                // as nothing was saved.
                 if (ApplicationHelpersLocal.HandleException(e))
-                    return true;
+                    return false;
                 else
                     throw;
             }

@@ -1095,7 +1095,14 @@ namespace HHDApp.Pages.SettingPage
 
             try
             {
-                SettingId = HHDSettingOptionRepository.Instance.Save(setting);
+                // A failed save returns -1 (already reported): the id is kept and false returned,
+                // so the page stays with its edits.
+                int savedId = HHDSettingOptionRepository.Instance.Save(setting);
+                if (savedId == -1)
+                {
+                    return false;
+                }
+                SettingId = savedId;
                 // SettingSaved is raised only when the repository returns an Id.
                 if (SettingId.HasValue)
                 {
@@ -1108,6 +1115,7 @@ namespace HHDApp.Pages.SettingPage
                 {
                     throw;
                 }
+                return false;
             }
 
             return true;

@@ -174,11 +174,17 @@ namespace HHDApp.Pages.SubjectPage
                 sub.Id = SubjectId.Value;
             }
 
-            // If HandleException swallows the error, this method still returns true and the page
-            // closes as if the save had worked.
+            // A failed save returns -1 (already reported), and an exception HandleException deals
+            // with ends here too: this method then returns false and the page stays open with the
+            // edits.
             try
             {
-                SubjectId = SubjectRepository.Instance.Save(sub);
+                int savedId = SubjectRepository.Instance.Save(sub);
+                if (savedId == -1)
+                {
+                    return false;
+                }
+                SubjectId = savedId;
             }
             catch (Exception ex)
             {
@@ -188,6 +194,7 @@ namespace HHDApp.Pages.SubjectPage
                     throw;
                 }
 #pragma warning restore CS0162 // Unreachable code detected
+                return false;
             }
 
             return true;
