@@ -4,6 +4,7 @@ using System.Linq;
 using Android.StandIn;
 using ElroRia;
 using HHDApp.ContentViews.TopBar;
+using HHDApp.Controls.CustomSlider;
 using HHDApp.Database.Models;
 using HHDApp.Database.Repositories;
 using HHDApp.Devices;
@@ -173,6 +174,46 @@ namespace HHDApp.Tests
 
                 HHDResultRepository.Instance.RemoveById(result.Id);
             });
+        }
+
+        [Fact]
+        public void SliderStepsOverItsRangeTransitionAndKeepsAValueDraggedTo()
+        {
+            var values = Phone.Run(() =>
+            {
+                var slider = new CustomSliderContentView { MaximumValue = 120, LowRangeDecimalPlaces = 1, HighRangeDecimalPlaces = 0, RangeTransition = 10 };
+                var parts = Descendants(slider).ToList();
+                var shown = new List<double>();
+                void Press(string text)
+                {
+                    ((IButtonController)parts.OfType<Button>().Single(b => b.Text == text)).SendClicked();
+                    shown.Add(Math.Round(slider.CurrentValue, 6));
+                }
+                void DragTo(double value)
+                {
+                    var bar = parts.OfType<Slider>().Single();
+                    bar.Value = value;
+                    ((ISliderController)bar).SendDragCompleted();
+                    shown.Add(Math.Round(slider.CurrentValue, 6));
+                }
+
+                slider.CurrentValue = 10;
+                Press("-");
+                Press("+");
+                Press("+");
+                Press("-");
+                DragTo(50);
+                slider.RangeTransition = 20;
+                slider.CurrentValue = 10;
+                Press("+");
+                slider.CurrentValue = 20;
+                Press("+");
+                Press("-");
+                Press("-");
+                return shown;
+            });
+
+            Assert.Equal(new[] { 9.9, 10, 11, 10, 50, 10.1, 21, 20, 19.9 }, values);
         }
 
         private static IEnumerable<Element> Descendants(Element element) =>

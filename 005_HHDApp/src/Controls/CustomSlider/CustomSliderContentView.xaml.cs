@@ -27,18 +27,18 @@ namespace HHDApp.Controls.CustomSlider
                 double newValue = value;
                 if (RangeTransition.HasValue)
                 {
-                    // Only the value 10.0 is special-cased here, not RangeTransition: moving down
-                    // from 10 lands on 9.9 and moving up lands on 11.0, whatever value was asked
-                    // for.
-                    if (Math.Abs(oldValue - 10.0) < 0.001)
+                    // One step from RangeTransition lands on the first value of the range it moves
+                    // into: with a transition of 10, one place below and none above, down lands on
+                    // 9.9 and up on 11. A value further away, as a drag gives, is kept.
+                    if (Math.Abs(oldValue - RangeTransition.Value) < 0.001 && Math.Abs(value - oldValue) <= stepSize + eps)
                     {
                         if (value < oldValue)
                         {
-                            newValue = 9.9;
+                            newValue = RangeTransition.Value - Math.Pow(10.0, -LowRangeDecimalPlaces.Value);
                         }
                         else if (value > oldValue)
                         {
-                            newValue = 11.0;
+                            newValue = RangeTransition.Value + Math.Pow(10.0, -HighRangeDecimalPlaces.Value);
                         }
                     }
                     // A value exactly equal to RangeTransition keeps the current DecimalPlaces.
