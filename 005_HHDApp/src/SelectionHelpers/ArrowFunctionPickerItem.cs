@@ -25,9 +25,9 @@ namespace HHDApp.SelectionHelpers
         {
             if (obj is ArrowFunctionPickerItem item)
             {
-                // Only compared one way: a non-placeholder compares by value even against a
-                // placeholder holding the same enum.
-                return IsListPlaceholder ? item.IsListPlaceholder : ArrrowFunction == item.ArrrowFunction;
+                // A placeholder only equals another placeholder, in either order; otherwise the
+                // enum values are compared.
+                return IsListPlaceholder ? item.IsListPlaceholder : !item.IsListPlaceholder && ArrrowFunction == item.ArrrowFunction;
             }
 
             return false;
@@ -35,7 +35,8 @@ namespace HHDApp.SelectionHelpers
 
         public override int GetHashCode()
         {
-            return (int)ArrrowFunction;
+            // Placeholders all hash to -1, in line with all of them being equal.
+            return IsListPlaceholder ? -1 : (int)ArrrowFunction;
         }
     }
 }

@@ -24,9 +24,9 @@ namespace HHDApp.SelectionHelpers
         {
             if (obj is ButtonOrientationPickerItem item)
             {
-                // A placeholder only equals another placeholder; otherwise the orientation values
-                // are compared.
-                return IsListPlaceholder ? item.IsListPlaceholder : ButtonOrientation == item.ButtonOrientation;
+                // A placeholder only equals another placeholder, in either order; otherwise the
+                // orientation values are compared.
+                return IsListPlaceholder ? item.IsListPlaceholder : !item.IsListPlaceholder && ButtonOrientation == item.ButtonOrientation;
             }
 
             return false;
@@ -34,7 +34,8 @@ namespace HHDApp.SelectionHelpers
 
         public override int GetHashCode()
         {
-            return (int)ButtonOrientation;
+            // Placeholders all hash to -1, in line with all of them being equal.
+            return IsListPlaceholder ? -1 : (int)ButtonOrientation;
         }
     }
 }

@@ -24,9 +24,9 @@ namespace HHDApp.SelectionHelpers
         {
             if (obj is DisplayOptionsPickerItem item)
             {
-                // The placeholder check is on this item only, so equality can differ with argument
-                // order.
-                return IsListPlaceholder ? item.IsListPlaceholder : DisplayOption == item.DisplayOption;
+                // A placeholder only equals another placeholder, in either order; otherwise the
+                // options are compared.
+                return IsListPlaceholder ? item.IsListPlaceholder : !item.IsListPlaceholder && DisplayOption == item.DisplayOption;
             }
 
             return false;
@@ -34,7 +34,8 @@ namespace HHDApp.SelectionHelpers
 
         public override int GetHashCode()
         {
-            return (int)DisplayOption;
+            // Placeholders all hash to -1, in line with all of them being equal.
+            return IsListPlaceholder ? -1 : (int)DisplayOption;
         }
     }
 }

@@ -24,8 +24,9 @@ namespace HHDApp.SelectionHelpers
         {
             if (obj is ForceUnitsPickerItem item)
             {
-                // For a non-placeholder, only the unit is compared.
-                return IsListPlaceholder ? item.IsListPlaceholder : ForceUnits == item.ForceUnits;
+                // For a non-placeholder, only the unit is compared, and never equal to a
+                // placeholder.
+                return IsListPlaceholder ? item.IsListPlaceholder : !item.IsListPlaceholder && ForceUnits == item.ForceUnits;
             }
 
             return false;
@@ -33,7 +34,8 @@ namespace HHDApp.SelectionHelpers
 
         public override int GetHashCode()
         {
-            return (int)ForceUnits;
+            // Placeholders all hash to -1, in line with all of them being equal.
+            return IsListPlaceholder ? -1 : (int)ForceUnits;
         }
     }
 }

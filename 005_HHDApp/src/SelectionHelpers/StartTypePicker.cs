@@ -70,12 +70,15 @@ namespace HHDApp.SelectionHelpers
                     return item.IsListPlaceholder;
                 }
 
-                return StartType == item.StartType;
+                return !item.IsListPlaceholder && StartType == item.StartType;
             }
 
             return false;
         }
 
-        public override int GetHashCode() => (int)StartType;
+        /// <summary>
+        /// Placeholders always hash to -1, in line with all of them being equal.
+        /// </summary>
+        public override int GetHashCode() => IsListPlaceholder ? -1 : (int)StartType;
     }
 }

@@ -235,14 +235,15 @@ namespace HHDApp.Trial
         {
             get => isTrialCompleted;
 
-            // The label switches between "End" and "Real Time", so it must be refreshed with the
-            // flag.
+            // The label switches between "End" and "Real Time", and the force shown with it, so
+            // both must be refreshed with the flag.
             set
             {
                 SetProperty(ref isTrialCompleted, value, nameof(IsTrialCompleted));
 
                 // this updates whether the Real or End label is being displayed
                 OnPropertyChanged(nameof(RealTimeOrEndLabelString));
+                OnPropertyChanged(nameof(RealTimeOrEndForceString));
             }
         }
 

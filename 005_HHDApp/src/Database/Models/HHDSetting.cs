@@ -174,24 +174,22 @@ namespace HHDApp.Database.Models
             return true;
         }
 
+        /// <summary>
+        /// Only values that Equals always compares, and in the same form (names in upper case, the
+        /// start type as its enum), so settings that are equal hash alike; forces and times are
+        /// compared with an allowance and are left out.
+        /// </summary>
         public override int GetHashCode()
         {
+            var culture = new CultureInfo("en-US", false);
             var hashCode = 1352227290;
-            hashCode = hashCode * -1521134295 + Id.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Name);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Abbreviation);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(StartType);
-            hashCode = hashCode * -1521134295 + StartForcePounds.GetHashCode();
-            hashCode = hashCode * -1521134295 + StartTimeDelaySeconds.GetHashCode();
+            hashCode = hashCode * -1521134295 + SettingNumber.GetHashCode();
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Name?.ToUpper(culture));
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Abbreviation?.ToUpper(culture));
+            hashCode = hashCode * -1521134295 + StartTypeEnumHelper.GetStartTypeForDatabaseString(StartType).GetHashCode();
             hashCode = hashCode * -1521134295 + UsesStopForceThreshold.GetHashCode();
-            hashCode = hashCode * -1521134295 + StopForceThresholdPounds.GetHashCode();
             hashCode = hashCode * -1521134295 + UsesMetronome.GetHashCode();
-            hashCode = hashCode * -1521134295 + MetronomeCadenceBpm.GetHashCode();
             hashCode = hashCode * -1521134295 + UsesKilopascals.GetHashCode();
-            hashCode = hashCode * -1521134295 + TestDuration.GetHashCode();
-            hashCode = hashCode * -1521134295 + AutoClear.GetHashCode();
-            hashCode = hashCode * -1521134295 + UsesDynamometerButtons.GetHashCode();
-            hashCode = hashCode * -1521134295 + Modified.GetHashCode();
             return hashCode;
         }
 

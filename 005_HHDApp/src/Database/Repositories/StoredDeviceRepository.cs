@@ -1,4 +1,5 @@
 using HHDApp.Database.Models;
+using HHDApp.DranoNex;
 using LorsaLio.Data;
 using System.Linq;
 using System.Collections.Generic;
@@ -100,9 +101,13 @@ namespace HHDApp.Database.Repositories
                     return storedDevices[0];
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Catching this exception appropriately depends on the framework... ignore for iOS.
+                if (ApplicationHelpersLocal.HandleException(ex, true) == false)
+                {
+                    throw;
+                }
             }
 
             return null;

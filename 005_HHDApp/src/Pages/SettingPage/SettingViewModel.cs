@@ -231,7 +231,12 @@ namespace HHDApp.Pages.SettingPage
         public bool UsesStartForce
         {
             get { return usesStartForce; }
-            set { SetProperty(ref this.usesStartForce, value, nameof(UsesStartForce)); }
+            set
+            {
+                SetProperty(ref this.usesStartForce, value, nameof(UsesStartForce));
+
+                OnPropertyChanged(nameof(AutoClearString));
+            }
         }
 
         private double? startingForcePounds;
@@ -530,7 +535,12 @@ namespace HHDApp.Pages.SettingPage
         public bool AutoClear
         {
             get { return autoClear; }
-            set { SetProperty(ref this.autoClear, value, nameof(AutoClear)); }
+            set
+            {
+                SetProperty(ref this.autoClear, value, nameof(AutoClear));
+
+                OnPropertyChanged(nameof(AutoClearString));
+            }
         }
 
         /// <summary>
