@@ -4,6 +4,7 @@ using HHDApp.SelectionHelpers;
 using LorsaLio.AppStructure;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace HHDApp.Trial
 {
@@ -234,14 +235,15 @@ namespace HHDApp.Trial
         {
             get => isTrialCompleted;
 
-            // The label switches between "End" and "Real Time", so it must be refreshed with the
-            // flag.
+            // The label switches between "End" and "Real Time", and the force shown with it, so
+            // both must be refreshed with the flag.
             set
             {
                 SetProperty(ref isTrialCompleted, value, nameof(IsTrialCompleted));
 
                 // this updates whether the Real or End label is being displayed
                 OnPropertyChanged(nameof(RealTimeOrEndLabelString));
+                OnPropertyChanged(nameof(RealTimeOrEndForceString));
             }
         }
 
@@ -250,8 +252,8 @@ namespace HHDApp.Trial
         #region Functions
 
         /// <summary>
-        /// Returns "time,force" in the current units for one sample; an index past the end gives a
-        /// lone comma.
+        /// Returns "time,force" in the current units for one sample, with decimal points whatever
+        /// the phone's language; an index past the end gives a lone comma.
         /// </summary>
         public string TimeForceStringForIndex(int timeIndex)
         {
@@ -259,7 +261,7 @@ namespace HHDApp.Trial
             {
                 HHDTimeForcePoint curPoint = DataPoints[timeIndex];
 
-                return (double)curPoint.ElapsedTimeSeconds + "," + ((double?)curPoint.ForcePounds).GetRoundedForceInUnits(forceUnits);
+                return ((double)curPoint.ElapsedTimeSeconds).ToString(CultureInfo.InvariantCulture) + "," + ((double?)curPoint.ForcePounds).GetRoundedForceInUnits(forceUnits)?.ToString(CultureInfo.InvariantCulture);
             }
             else
             {

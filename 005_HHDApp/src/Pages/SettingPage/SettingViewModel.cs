@@ -231,7 +231,12 @@ namespace HHDApp.Pages.SettingPage
         public bool UsesStartForce
         {
             get { return usesStartForce; }
-            set { SetProperty(ref this.usesStartForce, value, nameof(UsesStartForce)); }
+            set
+            {
+                SetProperty(ref this.usesStartForce, value, nameof(UsesStartForce));
+
+                OnPropertyChanged(nameof(AutoClearString));
+            }
         }
 
         private double? startingForcePounds;
@@ -530,7 +535,12 @@ namespace HHDApp.Pages.SettingPage
         public bool AutoClear
         {
             get { return autoClear; }
-            set { SetProperty(ref this.autoClear, value, nameof(AutoClear)); }
+            set
+            {
+                SetProperty(ref this.autoClear, value, nameof(AutoClear));
+
+                OnPropertyChanged(nameof(AutoClearString));
+            }
         }
 
         /// <summary>
@@ -1095,7 +1105,14 @@ namespace HHDApp.Pages.SettingPage
 
             try
             {
-                SettingId = HHDSettingOptionRepository.Instance.Save(setting);
+                // A failed save returns -1 (already reported): the id is kept and false returned,
+                // so the page stays with its edits.
+                int savedId = HHDSettingOptionRepository.Instance.Save(setting);
+                if (savedId == -1)
+                {
+                    return false;
+                }
+                SettingId = savedId;
                 // SettingSaved is raised only when the repository returns an Id.
                 if (SettingId.HasValue)
                 {
@@ -1108,6 +1125,7 @@ namespace HHDApp.Pages.SettingPage
                 {
                     throw;
                 }
+                return false;
             }
 
             return true;
