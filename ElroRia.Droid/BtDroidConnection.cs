@@ -214,7 +214,7 @@ namespace ElroRia
                 {
                     // Blocks until data arrives; closing the socket in Stop makes this throw and
                     // end the loop.
-                    int dataLength = (int)socket.InputStream.Read(buffer, 0, 4096);
+                    int dataLength = socket.InputStream.Read(buffer, 0, 4096);
                     // The queue is shared with the consumer, so bytes are added under its mutex.
                     ByteQueueMutex.WaitOne();
                     for (int i = 0; i < dataLength; i++)

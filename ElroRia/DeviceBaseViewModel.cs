@@ -393,9 +393,9 @@ namespace ElroRia
                             // Key, name, serial and firmware are stored before
                             // HandleDiscoverOrConnect so the battery check inside it can send
                             // using the new DeviceKey.
-                            DeviceKey = ((DevComPassthroughObject)e.PassthroughNotification).DeviceKey;
+                            DeviceKey = e.PassthroughNotification.DeviceKey;
                             ProductName = e.PassthroughNotification.ProductName;
-                            DeviceSerial = ((DevComPassthroughObject)e.PassthroughNotification).DeviceSerial;
+                            DeviceSerial = e.PassthroughNotification.DeviceSerial;
                             FirmwareVersion = e.FirmwareVersion;
                             await HandleDiscoverOrConnect(e);
 
@@ -411,7 +411,7 @@ namespace ElroRia
                             if (!IsConnected)
                             {
                                 HandleConnecting();
-                                DeviceKey = ((DevComPassthroughObject)e.PassthroughNotification).DeviceKey;
+                                DeviceKey = e.PassthroughNotification.DeviceKey;
                                 ConnectionStatus = "Connecting";
                             }
 

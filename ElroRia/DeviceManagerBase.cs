@@ -57,7 +57,7 @@ namespace ElroRia
 
         private void StatusNotificationReceived(object sender, StatusNotificationEventArgs e)
         {
-            Console.WriteLine($"Device Manager status notification received from DeviceKey = {((DevComPassthroughObject)e.PassthroughNotification).DeviceKey}; ProductName={e.PassthroughNotification.ProductName}" +
+            Console.WriteLine($"Device Manager status notification received from DeviceKey = {e.PassthroughNotification.DeviceKey}; ProductName={e.PassthroughNotification.ProductName}" +
                             $"; Message = {e.PassthroughNotification.StatusNotification}");
             // ReceiveMessage notifications are ignored here, because message content arrives
             // through the ReceiveMessage event.
@@ -65,7 +65,7 @@ namespace ElroRia
             {
                 return;
             }
-            var deviceMessageFrom = GetDeviceForDeviceKey(((DevComPassthroughObject)e.PassthroughNotification).DeviceKey);
+            var deviceMessageFrom = GetDeviceForDeviceKey(e.PassthroughNotification.DeviceKey);
             if (deviceMessageFrom != null)
             {
                 Console.WriteLine($"Device manager notification received from: {deviceMessageFrom.SerialString}");
@@ -95,7 +95,7 @@ namespace ElroRia
 
         private void MessageReceived(object sender, DevComPassthroughMessage e)
         {
-            var foundDevice = GetDeviceForDeviceKey(((DevComPassthroughObject)e).DeviceKey);
+            var foundDevice = GetDeviceForDeviceKey(e.DeviceKey);
             if (foundDevice != null)
             {
                 Device.BeginInvokeOnMainThread(() =>
