@@ -33,7 +33,7 @@ namespace ElroRia
         /// </summary>
         readonly UUID ourServiceClassId = UUID.FromString("00001101-0000-1000-8000-00805F9B34FB");
         BluetoothSocket socket;
-        BluetoothAdapter myBluetoothClient = BluetoothAdapter.DefaultAdapter;
+        BluetoothAdapter bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
 
         #endregion
 
@@ -95,9 +95,9 @@ namespace ElroRia
             Console.WriteLine("Starting Droid Connection");
             readyToStart = true;
             OnDeviceConnecting();
-            myBluetoothClient = BluetoothAdapter.DefaultAdapter;
+            bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
             // Discovery slows RFCOMM connects, so it is cancelled before the first attempt.
-            myBluetoothClient.CancelDiscovery();
+            bluetoothAdapter.CancelDiscovery();
             int tryCnt = 0;
             bool keepTrying = true;
             while (keepTrying)
@@ -107,7 +107,7 @@ namespace ElroRia
                 socket = null;
                 try
                 {
-                    myBluetoothClient = BluetoothAdapter.DefaultAdapter;
+                    bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
                     socket = DroidDevice.CreateRfcommSocketToServiceRecord(ourServiceClassId);
                     socket.Connect();
                 }

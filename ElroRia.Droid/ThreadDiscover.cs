@@ -27,7 +27,7 @@ namespace ElroRia
 
         public override void Run()
         {
-            BluetoothAdapter myBluetoothClient = BluetoothAdapter.DefaultAdapter;
+            BluetoothAdapter bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
             deviceList = new List<BluetoothDevice>();
             receiver = new ReceiverDiscovery();
             IntentFilter filter = new IntentFilter(BluetoothDevice.ActionFound);
@@ -40,13 +40,13 @@ namespace ElroRia
             receiver.DiscoveryComplete += ReceiverDiscoveryComplete;
             // A running scan is cancelled so a fresh one starts; the cancelled scan's finish
             // event still reaches the receiver and is skipped, so only this run's finish counts.
-            if (myBluetoothClient.IsDiscovering)
+            if (bluetoothAdapter.IsDiscovering)
             {
                 skipCancelledFinish = true;
-                myBluetoothClient.CancelDiscovery();
+                bluetoothAdapter.CancelDiscovery();
             }
             // A scan that cannot start never broadcasts its finish, so this run finishes here.
-            if (!myBluetoothClient.StartDiscovery())
+            if (!bluetoothAdapter.StartDiscovery())
             {
                 ReceiverDiscoveryComplete(this, EventArgs.Empty);
             }
