@@ -992,13 +992,13 @@ namespace ElroRia
             Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(checkInterval),
                 () =>
                 {
-                    DateTime timerCal = DateTime.UtcNow;
+                    DateTime tickTime = DateTime.UtcNow;
                     if (IsConnected)
                     {
                         if (InactivityDisconnectSeconds != null)
                         {
                             // Duration() keeps the gap positive even if the clock moves backwards.
-                            TimeSpan timespanSinceActivity = timerCal.Subtract(lastActivityTime).Duration();
+                            TimeSpan timespanSinceActivity = tickTime.Subtract(lastActivityTime).Duration();
                             if ((timespanSinceActivity.TotalSeconds > InactivityDisconnectSeconds)
                                 && !disconnectTimeoutHandled)
                             {
@@ -1010,15 +1010,15 @@ namespace ElroRia
 
                     if (nextBatteryCheckTime != null)
                     {
-                        if (timerCal > nextBatteryCheckTime)
+                        if (tickTime > nextBatteryCheckTime)
                         {
-                            nextBatteryCheckTime = timerCal.AddSeconds(batteryCheckIntervalSeconds);
+                            nextBatteryCheckTime = tickTime.AddSeconds(batteryCheckIntervalSeconds);
                             _ = CheckBatteryStatus();
                         }
                     }
                     if (nextPingTime != null)
                     {
-                        if (timerCal > nextPingTime)
+                        if (tickTime > nextPingTime)
                         {
                             // A ping sent on the last interval with no reply since means the link
                             // is dead: the timer stops and the device is disconnected.
@@ -1029,7 +1029,7 @@ namespace ElroRia
                             }
                             else
                             {
-                                nextPingTime = timerCal.AddSeconds(WpfPingInformation.PingIntervalSeconds);
+                                nextPingTime = tickTime.AddSeconds(WpfPingInformation.PingIntervalSeconds);
                                 // Skipping battery checks also skips pings, so
                                 // waitingForPingResponse is never set and the device is never
                                 // dropped for a missed ping.
