@@ -33,7 +33,7 @@ namespace ElroRia
         /// </summary>
         readonly UUID ourServiceClassId = UUID.FromString("00001101-0000-1000-8000-00805F9B34FB");
         BluetoothSocket socket;
-        BluetoothAdapter myBluetoothClient = BluetoothAdapter.DefaultAdapter;
+        BluetoothAdapter bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
 
         #endregion
 
@@ -95,9 +95,9 @@ namespace ElroRia
             Console.WriteLine("Starting Droid Connection");
             readyToStart = true;
             OnDeviceConnecting();
-            myBluetoothClient = BluetoothAdapter.DefaultAdapter;
+            bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
             // Discovery slows RFCOMM connects, so it is cancelled before the first attempt.
-            myBluetoothClient.CancelDiscovery();
+            bluetoothAdapter.CancelDiscovery();
             int tryCnt = 0;
             bool keepTrying = true;
             while (keepTrying)
@@ -107,7 +107,7 @@ namespace ElroRia
                 socket = null;
                 try
                 {
-                    myBluetoothClient = BluetoothAdapter.DefaultAdapter;
+                    bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
                     socket = DroidDevice.CreateRfcommSocketToServiceRecord(ourServiceClassId);
                     socket.Connect();
                 }
@@ -214,7 +214,7 @@ namespace ElroRia
                 {
                     // Blocks until data arrives; closing the socket in Stop makes this throw and
                     // end the loop.
-                    int dataLength = (int)socket.InputStream.Read(buffer, 0, 4096);
+                    int dataLength = socket.InputStream.Read(buffer, 0, 4096);
                     // The queue is shared with the consumer, so bytes are added under its mutex.
                     ByteQueueMutex.WaitOne();
                     for (int i = 0; i < dataLength; i++)
