@@ -32,14 +32,10 @@ namespace ElneLin.Common
 				}
 			}
 
-            T newDefault;
-            T newCurrent;
-            {
-                ValueCurrent = newCurrent = factoryDefaultValue;
-                ValueSaved = newDefault = newCurrent;
-                ValueFactoryDefault = newDefault;
-            }
-        }
+			ValueCurrent = factoryDefaultValue;
+			ValueSaved = factoryDefaultValue;
+			ValueFactoryDefault = factoryDefaultValue;
+		}
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
@@ -107,9 +103,8 @@ namespace ElneLin.Common
 			ValueFactoryDefault = value;
 			if (!suppressValueCurrentOverwrite)
 			{
-                T newValue = value;
-                ValueSaved = newValue;
-				ValueCurrent = newValue;
+				ValueSaved = value;
+				ValueCurrent = value;
 			}
 		}
 
