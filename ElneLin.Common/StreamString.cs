@@ -52,12 +52,12 @@ namespace ElneLin.Common
         {
             //Get the length prefix bytes to determine string length
             int stringLength = 0;
-            for (int bStop = myStringLengthBytes - 1; bStop >= 0; bStop--)
+            for (int bytePosition = myStringLengthBytes - 1; bytePosition >= 0; bytePosition--)
             {
                 //shifting each byte as it was received is much less complex than keeping track of ONLY the least significant byte each time and subsequent position shifts
                 //thanks C, parsing raw bytes is always fun
                 int lengthByte = ioStream.ReadByte();
-                stringLength |= (lengthByte >= 0 ? lengthByte : throw new EndOfStreamException()) << (8 * bStop);
+                stringLength |= (lengthByte >= 0 ? lengthByte : throw new EndOfStreamException()) << (8 * bytePosition);
             }
 
             //Read string using the received length, over as many reads as the stream needs
@@ -73,9 +73,9 @@ namespace ElneLin.Common
             //An even count keeps the last UTF-16 character whole when the string is cut to the maximum
             int sendablePrefixLength = Functions.MinOf(outBuffer.Length, myStringMaxLength & ~1);
             //Send length as the configured number of prefix bytes
-            for (int bStop = myStringLengthBytes - 1; bStop >= 0; bStop--)
+            for (int bytePosition = myStringLengthBytes - 1; bytePosition >= 0; bytePosition--)
             {
-                ioStream.WriteByte((byte)((sendablePrefixLength >> (8 * bStop)) & 0xFF));
+                ioStream.WriteByte((byte)((sendablePrefixLength >> (8 * bytePosition)) & 0xFF));
             }
 
             //Send actual outString
