@@ -27,7 +27,7 @@ namespace LorsaLio.Droid.Controls
                     if (!customEntry.ShowLine)
                     {
                         Control.SetBackgroundColor(Android.Graphics.Color.Transparent);
-                    } else if ((int)Android.OS.Build.VERSION.SdkInt >= 21) {
+                    } else if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop) {
                         Control.BackgroundTintList = ColorStateList.ValueOf(customEntry.TextColor.ToAndroid());
                     } else {
                         Control.Background.SetColorFilter(customEntry.TextColor.ToAndroid(), PorterDuff.Mode.SrcAtop);
