@@ -32,14 +32,9 @@ namespace LorsaLio.AppStructure
 
             // Scans every entry because the dictionary is keyed the other way; if a view type was
             // registered for several view models, whichever the enumeration yields first wins.
-            var viewModel = (from kvp in TypeDictionary
-                select new {kvp, kvp.Key}
-                into e
-                let key = e.Key
-                where e.kvp.Value == viewType
-                select (BaseViewModel) Activator.CreateInstance(key)).FirstOrDefault();
-
-            return viewModel;
+            return (from kvp in TypeDictionary
+                where kvp.Value == viewType
+                select (BaseViewModel) Activator.CreateInstance(kvp.Key)).FirstOrDefault();
         }
 
         /// <summary>
