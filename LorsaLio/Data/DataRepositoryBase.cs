@@ -195,19 +195,18 @@ namespace LorsaLio.Data
             var sum = 0;
             for (Int32 i = 0; i < digits.Count; ++i)
             {
-                // 48 is the character code of '0'.
-                var num = digits[i] - 48;
+                var digit = digits[i] - '0';
 
                 if (i % 2 == 0)
                 {
-                    var temp = num * 2;
+                    var temp = digit * 2;
                     if (temp > 9)
                         temp -= 9;
 
                     sum += temp;
                 }
                 else
-                    sum += num;
+                    sum += digit;
             }
 
             // Multiplying by 9 modulo 10 gives the digit that makes the full sum a multiple of 10.
