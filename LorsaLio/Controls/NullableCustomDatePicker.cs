@@ -51,7 +51,7 @@ namespace LorsaLio.Controls
 
         public string NullDateText
         {
-            get => (string)GetValue(NullDateTextProperty).ToString();
+            get => GetValue(NullDateTextProperty).ToString();
 
             set { SetValue(NullDateTextProperty, value); UpdateDate(); }
         }

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using DevApp = Xamarin.Essentials.DeviceInfo;
 
 namespace LorsaLio.Controls
 {
