@@ -50,8 +50,8 @@ namespace HHDApp.Pages.ManageQuickTestsPage
 						return;
 					// The date range is written in the short date format of the current culture
 					// and passed to the export as its filter description.
-					var test_where_clause = $"{StartDate.ToString("d")} - {EndDate.ToString("d")}";
-					var export = new ExportTabularQuickTests(Results.Select(item => item.Result), test_where_clause);
+					var dateRangeString = $"{StartDate.ToString("d")} - {EndDate.ToString("d")}";
+					var export = new ExportTabularQuickTests(Results.Select(item => item.Result), dateRangeString);
 					await export.EmailResult();
 				}
 				catch (Exception ex)

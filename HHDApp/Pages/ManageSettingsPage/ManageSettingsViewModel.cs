@@ -32,19 +32,19 @@ namespace HHDApp.Pages.ManageSettingsPage
 				{
 					if (ApplicationHelpers.CheckForMultiplePresses(nameof(ManageSettingsPage), 1000))
 						return;
-					var ssvm = new SettingSynchronizerViewModel();
+					var synchronizerViewModel = new SettingSynchronizerViewModel();
 					// The busy popup covers the comparison and is popped before the synchronizer
 					// popup is pushed, so the two never stack; a failed comparison pops it too.
 					await Navigation.PushPopupAsync(new BusyPopup("Comparing Settings"));
 					try
 					{
-						await ssvm.PopulateSettings();
+						await synchronizerViewModel.PopulateSettings();
 					}
 					finally
 					{
 						await Navigation.PopPopupAsync();
 					}
-					await Navigation.PushPopupAsync(ViewFactory.CreatePopupPage(ssvm));
+					await Navigation.PushPopupAsync(ViewFactory.CreatePopupPage(synchronizerViewModel));
 				}
 				catch (Exception ex)
 				{

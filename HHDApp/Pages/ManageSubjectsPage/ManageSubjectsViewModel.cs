@@ -125,11 +125,11 @@ namespace HHDApp.Pages.ManageSubjectsPage
 		/// <summary>
 		/// The int argument is the id of the saved subject, passed straight to the results page.
 		/// </summary>
-		private async void OnNewSubjectSaved(object sender, int e)
+		private async void OnNewSubjectSaved(object sender, int subjectId)
 		{
 			if (sender is SubjectViewModel viewModel)
 				viewModel.NewSubjectSaved -= OnNewSubjectSaved;
-			var subjectResultsViewModel = new SubjectResultsViewModel(e);
+			var subjectResultsViewModel = new SubjectResultsViewModel(subjectId);
 			await Navigation.Push(ViewFactory.CreatePage(subjectResultsViewModel));
 		}
 		#endregion

@@ -744,14 +744,14 @@ namespace HHDApp.Pages.RunTrialPage
         /// The handler detaches itself so the muscle group view model does not keep this one alive
         /// after the save.
         /// </summary>
-        private void HandleMuscleGroupSaved(object sender, int e)
+        private void HandleMuscleGroupSaved(object sender, int muscleGroupId)
         {
             if (sender is MuscleGroupViewModel viewModel)
             {
                 viewModel.MuscleGroupSaved -= HandleMuscleGroupSaved;
             }
 
-            var savedItem = HHDMuscleGroupOptionRepository.Instance.GetById(e);
+            var savedItem = HHDMuscleGroupOptionRepository.Instance.GetById(muscleGroupId);
             SelectedMuscleGroup = new MuscleGroupViewModel(savedItem);
         }
 

@@ -926,14 +926,14 @@ namespace HHDApp.Pages.SettingPage
             // clamped value back into StoppingForcePounds.
             refreshInProgress = false;
 
-            double? tempSFIU = ConvertForceToUnits(StoppingForcePounds);
+            double? newStoppingForceInUnits = ConvertForceToUnits(StoppingForcePounds);
             // With maxForce 9 and a stored stop force of 15 units, 9 is shown and saved. A null
             // value stays null.
-            if (tempSFIU.HasValue && tempSFIU.Value > maxForce)
+            if (newStoppingForceInUnits.HasValue && newStoppingForceInUnits.Value > maxForce)
             {
-                tempSFIU = maxForce;
+                newStoppingForceInUnits = maxForce;
             }
-            StoppingForceInUnits = tempSFIU;
+            StoppingForceInUnits = newStoppingForceInUnits;
 
             StoppingForceMaximum = maxForce;
 

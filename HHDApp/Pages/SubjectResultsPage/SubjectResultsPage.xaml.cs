@@ -117,8 +117,8 @@ namespace HHDApp.Pages.SubjectResultsPage
                                                               return;
                                                           }
 
-                                                          var exportSubjectViewModel = new ExportTabularSubject(subject);
-                                                          await exportSubjectViewModel.EmailResult();
+                                                          var export = new ExportTabularSubject(subject);
+                                                          await export.EmailResult();
                                                       }
                                                       catch (Exception ex)
                                                       {

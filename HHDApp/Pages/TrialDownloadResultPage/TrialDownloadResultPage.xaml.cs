@@ -55,8 +55,8 @@ namespace HHDApp.Pages.TrialDownloadResultPage
                                                      }
                                                      
                                                      var emailSubject = "downloaded test number " + TestNumber.ToString();
-                                                     var exportTabularViewModel = new ExportWithTimeForce(this, emailSubject);
-                                                     await exportTabularViewModel.EmailResult();
+                                                     var export = new ExportWithTimeForce(this, emailSubject);
+                                                     await export.EmailResult();
                                                  }
                                                  catch (Exception ex)
                                                  {
@@ -196,26 +196,26 @@ namespace HHDApp.Pages.TrialDownloadResultPage
 
             // Calculate average forces
             double totalForce = 0.0;
-            int numVals = 0;
+            int peakToEndCount = 0;
             double peakToEndTotalForce = 0.0;
             double maxPeakValue = 0.0;
             
             // A strictly higher maximum resets the peak-to-end sum and count to that sample. So
             // they cover the first occurrence of the overall maximum through the end. For example,
             // forces 10, 30, 20 give average 20, peak-to-end average 25, end 20 and a 33.3 percent
-            // decrease. If no force is above 0, numVals counts every sample.
+            // decrease. If no force is above 0, peakToEndCount counts every sample.
             for (int i = 0; i < timeDataLength; i++)
             {
                 int adValue = InterpreterHelpers.ConvertByteToInt(pl[20 + i * 2], pl[20 + i * 2 + 1]);
                 double force = CalculateForce(adValue);
                 totalForce += force;
-                numVals++;
+                peakToEndCount++;
 
                 peakToEndTotalForce += force;
 
                 if (force > maxPeakValue)
                 {
-                    numVals = 1;
+                    peakToEndCount = 1;
                     peakToEndTotalForce = force;
                     maxPeakValue = force;
                 }
@@ -231,7 +231,7 @@ namespace HHDApp.Pages.TrialDownloadResultPage
             {
                 EndForcePounds = DataPoints[timeDataLength - 1].ForcePounds;
                 AverageForcePounds = totalForce / timeDataLength;
-                AverageForcePoundsPeakToEnd = peakToEndTotalForce / numVals;
+                AverageForcePoundsPeakToEnd = peakToEndTotalForce / peakToEndCount;
             }
             // The percent uses the sampled maximum, not the header peak. It is skipped when no
             // sample is above zero, which avoids dividing by zero.

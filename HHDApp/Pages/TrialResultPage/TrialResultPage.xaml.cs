@@ -61,9 +61,9 @@ namespace HHDApp.Pages.TrialResultPage
 
                                                      emailSubject += DateTimeString;
 
-                                                     var exportTabularViewModel = new ExportWithTimeForce(this, emailSubject);
+                                                     var export = new ExportWithTimeForce(this, emailSubject);
 
-                                                     await exportTabularViewModel.EmailResult();
+                                                     await export.EmailResult();
                                                  }
                                                  catch (Exception ex)
                                                  {
