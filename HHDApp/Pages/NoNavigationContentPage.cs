@@ -13,7 +13,7 @@ namespace HHDApp.Pages
 
             // With the navigation bar hidden, iOS content would start at the top screen edge. The
             // 30-unit top inset keeps it below the status area.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 Padding = new Thickness(0, 30, 0, 0);
             }
@@ -31,7 +31,7 @@ namespace HHDApp.Pages
             NavigationPage.SetHasNavigationBar(this, false);
             BackgroundColor = Color.FromHex("FDF7F7");
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 Padding = new Thickness(0, 30, 0, 0);
             }

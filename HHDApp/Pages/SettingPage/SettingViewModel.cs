@@ -730,7 +730,7 @@ namespace HHDApp.Pages.SettingPage
             else
             {
                 // Intentionally not using default method, since we don't want to default the unused value
-                MetronomeCadence = 60;
+                MetronomeCadence = HHDSettingOption.CadenceDefaultValue;
             }
             TestDuration = settingBase.TestDuration;
             AutoClear = DataHelpers.BoolForInt(settingBase.AutoClear);
@@ -967,12 +967,12 @@ namespace HHDApp.Pages.SettingPage
             UsesKilopascals = false;
             SelectedStartType = StartTypes.First(st => st.StartType == StartTypeEnum.ForceThreshold);
             TestDuration = 3;
-            StartingForcePounds = 5;
+            StartingForcePounds = HHDSettingOption.StartForcePoundsDefaultValue;
             UsesStopForce = true;
-            StoppingForcePounds = 0;
+            StoppingForcePounds = HHDSettingOption.StopForceThresholdPoundsDefaultValue;
             StartingDelay = 1;
             UsesMetronome = false;
-            MetronomeCadence = 60;
+            MetronomeCadence = HHDSettingOption.CadenceDefaultValue;
             AutoClear = true;
             UsesDynamometerButtons = false;
 
