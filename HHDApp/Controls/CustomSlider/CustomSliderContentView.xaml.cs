@@ -44,11 +44,11 @@ namespace HHDApp.Controls.CustomSlider
                     // A value exactly equal to RangeTransition keeps the current DecimalPlaces.
                     // Both range decimal places must be set while RangeTransition is, or .Value
                     // throws.
-                    if (newValue < RangeTransition.GetValueOrDefault() && RangeTransition.HasValue)
+                    if (newValue < RangeTransition)
                     {
                         DecimalPlaces = LowRangeDecimalPlaces.Value;
                     }
-                    else if (newValue > RangeTransition.GetValueOrDefault() && RangeTransition.HasValue)
+                    else if (newValue > RangeTransition)
                     {
                         DecimalPlaces = HighRangeDecimalPlaces.Value;
                     }
@@ -225,11 +225,11 @@ namespace HHDApp.Controls.CustomSlider
             // transition keeps the current places.
             if (RangeTransition.HasValue && LowRangeDecimalPlaces.HasValue && HighRangeDecimalPlaces.HasValue)
             {
-                if (CurrentValue < RangeTransition.GetValueOrDefault() && RangeTransition.HasValue)
+                if (CurrentValue < RangeTransition)
                 {
                     DecimalPlaces = LowRangeDecimalPlaces.Value;
                 }
-                else if (CurrentValue > RangeTransition.GetValueOrDefault() && RangeTransition.HasValue)
+                else if (CurrentValue > RangeTransition)
                 {
                     DecimalPlaces = HighRangeDecimalPlaces.Value;
                 }
