@@ -58,8 +58,7 @@ namespace HHDApp
 
             // Creating the main page registers MainPage and builds its view model, so every page
             // the menu links to must already be registered above.
-            NavigationPage mainPage = AppMainPageHelper.Instance.GetNavigationPage();
-			MainPage = mainPage;
+            MainPage = AppMainPageHelper.Instance.GetNavigationPage();
 
             // set up all devices callbacks
             ElroRia.AppSpecific.CallBackMethods = new DevComCallbacks();

@@ -30,14 +30,12 @@ namespace HHDApp
         /// Returns the shared navigation helper's answer on whether the back press was handled.
         /// </summary>
         public async System.Threading.Tasks.Task<bool> HandleHardwareBackPress() {
-            bool retval = await NavigationPageHelper.Instance.HandleHardwareBackPress();
-            return retval;
+            return await NavigationPageHelper.Instance.HandleHardwareBackPress();
         }
 
         public NavigationPage GetNavigationPage()
         {
-            NavigationPage navPage = NavigationPageHelper.Instance.GetNavigationPage(GetMyPage());
-            return navPage;
+            return NavigationPageHelper.Instance.GetNavigationPage(GetMyPage());
         }
 
         /// <summary>

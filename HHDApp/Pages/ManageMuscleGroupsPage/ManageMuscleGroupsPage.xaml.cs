@@ -10,8 +10,6 @@ using HHDApp.Pages.RunTrialPage;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ContentView = Xamarin.Forms.ContentView;
-using LegacyListView = Xamarin.Forms.ListView;
 
 namespace HHDApp.Pages.ManageMuscleGroupsPage
 {

@@ -78,7 +78,6 @@ namespace HHDApp.Pages.ManageQuickTestsPage
 
 		protected override List<HHDResult> RetrieveResults()
 		{
-			// The false argument is passed as is; its meaning lies in DataTables.
 			var dataTables = new DataTables(false);
 			return dataTables.GetFilteredQuickTests(StartDate, EndDate, SelectedMuscleGroup, SelectedSetting);
 		}

@@ -75,7 +75,7 @@ namespace HHDApp.Pages.RunTrialPage
         #region Member Variables
 
         // The subject that the trial is being run for (optional)
-        private readonly HHDApp.Database.Models.Subject subject;
+        private readonly Subject subject;
 
         private bool isQuickTest;
 
@@ -112,7 +112,7 @@ namespace HHDApp.Pages.RunTrialPage
         /// <summary>
         /// Constructor.
         /// </summary>
-        public RunTrialViewModel(HHDApp.Database.Models.Subject subject = null)
+        public RunTrialViewModel(Subject subject = null)
         {
             // A null subject makes this a quick test; SaveResult then stores QuickTestDescription
             // and a null SubjectId.

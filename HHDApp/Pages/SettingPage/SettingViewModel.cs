@@ -37,7 +37,7 @@ namespace HHDApp.Pages.SettingPage
         /// <summary>
         /// Show New Setting, with default values, or the default setting
         /// </summary>
-        public SettingViewModel(bool isNewSetting = false, bool isDefaultSetting = false) : base(true, Xamarin.Forms.Color.Purple, Color.Orange)
+        public SettingViewModel(bool isNewSetting = false, bool isDefaultSetting = false) : base(true, Color.Purple, Color.Orange)
         {
             // NotSelected is the only item created with true. SaveSettingToDatabase rejects
             // NotSelected as a start type.
@@ -137,7 +137,7 @@ namespace HHDApp.Pages.SettingPage
             {
                 // This is read from the app settings on each access, and nothing here raises a
                 // change for it.
-                return HHDApp.Database.Repositories.AppSettingRepository.Instance.EnableHardwareSpecificSettings;
+                return AppSettingRepository.Instance.EnableHardwareSpecificSettings;
             }
         }
 

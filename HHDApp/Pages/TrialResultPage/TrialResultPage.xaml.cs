@@ -144,8 +144,6 @@ namespace HHDApp.Pages.TrialResultPage
             set { SetProperty(ref settingUsed, value); }
         }
 
-        private string dateTimeString;
-
         private TrialGraphViewModelReview currentTrialGraph;
 
         public TrialGraphViewModelReview CurrentTrialGraph
