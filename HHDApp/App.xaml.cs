@@ -46,7 +46,7 @@ namespace HHDApp
 
             // set custom information needed before customizing application
             ContactSupportTags.CommonTags = new System.Collections.Generic.List<LicContactSupport.SubmissionObject.CommonTags> {
-                (LicContactSupport.SubmissionObject.CommonTags)2
+                LicContactSupport.SubmissionObject.CommonTags.MobileApp
             };
             // Set before registration because menu pages read these tags when their view models
             // are created.
@@ -58,8 +58,7 @@ namespace HHDApp
 
             // Creating the main page registers MainPage and builds its view model, so every page
             // the menu links to must already be registered above.
-            NavigationPage mainPage = AppMainPageHelper.Instance.GetNavigationPage();
-			MainPage = mainPage;
+            MainPage = AppMainPageHelper.Instance.GetNavigationPage();
 
             // set up all devices callbacks
             ElroRia.AppSpecific.CallBackMethods = new DevComCallbacks();

@@ -50,8 +50,8 @@ namespace HHDApp.Pages.ManageQuickTestsPage
 						return;
 					// The date range is written in the short date format of the current culture
 					// and passed to the export as its filter description.
-					var test_where_clause = $"{StartDate.ToString("d")} - {EndDate.ToString("d")}";
-					var export = new ExportTabularQuickTests(Results.Select(item => item.Result), test_where_clause);
+					var dateRangeString = $"{StartDate.ToString("d")} - {EndDate.ToString("d")}";
+					var export = new ExportTabularQuickTests(Results.Select(item => item.Result), dateRangeString);
 					await export.EmailResult();
 				}
 				catch (Exception ex)
@@ -78,7 +78,6 @@ namespace HHDApp.Pages.ManageQuickTestsPage
 
 		protected override List<HHDResult> RetrieveResults()
 		{
-			// The false argument is passed as is; its meaning lies in DataTables.
 			var dataTables = new DataTables(false);
 			return dataTables.GetFilteredQuickTests(StartDate, EndDate, SelectedMuscleGroup, SelectedSetting);
 		}

@@ -75,7 +75,7 @@ namespace HHDApp.Pages.RunTrialPage
         #region Member Variables
 
         // The subject that the trial is being run for (optional)
-        private readonly HHDApp.Database.Models.Subject subject;
+        private readonly Subject subject;
 
         private bool isQuickTest;
 
@@ -112,7 +112,7 @@ namespace HHDApp.Pages.RunTrialPage
         /// <summary>
         /// Constructor.
         /// </summary>
-        public RunTrialViewModel(HHDApp.Database.Models.Subject subject = null)
+        public RunTrialViewModel(Subject subject = null)
         {
             // A null subject makes this a quick test; SaveResult then stores QuickTestDescription
             // and a null SubjectId.
@@ -744,14 +744,14 @@ namespace HHDApp.Pages.RunTrialPage
         /// The handler detaches itself so the muscle group view model does not keep this one alive
         /// after the save.
         /// </summary>
-        private void HandleMuscleGroupSaved(object sender, int e)
+        private void HandleMuscleGroupSaved(object sender, int muscleGroupId)
         {
             if (sender is MuscleGroupViewModel viewModel)
             {
                 viewModel.MuscleGroupSaved -= HandleMuscleGroupSaved;
             }
 
-            var savedItem = HHDMuscleGroupOptionRepository.Instance.GetById(e);
+            var savedItem = HHDMuscleGroupOptionRepository.Instance.GetById(muscleGroupId);
             SelectedMuscleGroup = new MuscleGroupViewModel(savedItem);
         }
 

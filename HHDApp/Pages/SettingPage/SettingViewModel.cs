@@ -37,7 +37,7 @@ namespace HHDApp.Pages.SettingPage
         /// <summary>
         /// Show New Setting, with default values, or the default setting
         /// </summary>
-        public SettingViewModel(bool isNewSetting = false, bool isDefaultSetting = false) : base(true, Xamarin.Forms.Color.Purple, Color.Orange)
+        public SettingViewModel(bool isNewSetting = false, bool isDefaultSetting = false) : base(true, Color.Purple, Color.Orange)
         {
             // NotSelected is the only item created with true. SaveSettingToDatabase rejects
             // NotSelected as a start type.
@@ -137,7 +137,7 @@ namespace HHDApp.Pages.SettingPage
             {
                 // This is read from the app settings on each access, and nothing here raises a
                 // change for it.
-                return HHDApp.Database.Repositories.AppSettingRepository.Instance.EnableHardwareSpecificSettings;
+                return AppSettingRepository.Instance.EnableHardwareSpecificSettings;
             }
         }
 
@@ -730,7 +730,7 @@ namespace HHDApp.Pages.SettingPage
             else
             {
                 // Intentionally not using default method, since we don't want to default the unused value
-                MetronomeCadence = 60;
+                MetronomeCadence = HHDSettingOption.CadenceDefaultValue;
             }
             TestDuration = settingBase.TestDuration;
             AutoClear = DataHelpers.BoolForInt(settingBase.AutoClear);
@@ -926,14 +926,14 @@ namespace HHDApp.Pages.SettingPage
             // clamped value back into StoppingForcePounds.
             refreshInProgress = false;
 
-            double? tempSFIU = ConvertForceToUnits(StoppingForcePounds);
+            double? newStoppingForceInUnits = ConvertForceToUnits(StoppingForcePounds);
             // With maxForce 9 and a stored stop force of 15 units, 9 is shown and saved. A null
             // value stays null.
-            if (tempSFIU.HasValue && tempSFIU.Value > maxForce)
+            if (newStoppingForceInUnits.HasValue && newStoppingForceInUnits.Value > maxForce)
             {
-                tempSFIU = maxForce;
+                newStoppingForceInUnits = maxForce;
             }
-            StoppingForceInUnits = tempSFIU;
+            StoppingForceInUnits = newStoppingForceInUnits;
 
             StoppingForceMaximum = maxForce;
 
@@ -967,12 +967,12 @@ namespace HHDApp.Pages.SettingPage
             UsesKilopascals = false;
             SelectedStartType = StartTypes.First(st => st.StartType == StartTypeEnum.ForceThreshold);
             TestDuration = 3;
-            StartingForcePounds = 5;
+            StartingForcePounds = HHDSettingOption.StartForcePoundsDefaultValue;
             UsesStopForce = true;
-            StoppingForcePounds = 0;
+            StoppingForcePounds = HHDSettingOption.StopForceThresholdPoundsDefaultValue;
             StartingDelay = 1;
             UsesMetronome = false;
-            MetronomeCadence = 60;
+            MetronomeCadence = HHDSettingOption.CadenceDefaultValue;
             AutoClear = true;
             UsesDynamometerButtons = false;
 

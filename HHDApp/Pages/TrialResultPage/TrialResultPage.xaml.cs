@@ -61,9 +61,9 @@ namespace HHDApp.Pages.TrialResultPage
 
                                                      emailSubject += DateTimeString;
 
-                                                     var exportTabularViewModel = new ExportWithTimeForce(this, emailSubject);
+                                                     var export = new ExportWithTimeForce(this, emailSubject);
 
-                                                     await exportTabularViewModel.EmailResult();
+                                                     await export.EmailResult();
                                                  }
                                                  catch (Exception ex)
                                                  {
@@ -143,8 +143,6 @@ namespace HHDApp.Pages.TrialResultPage
             get { return settingUsed; }
             set { SetProperty(ref settingUsed, value); }
         }
-
-        private string dateTimeString;
 
         private TrialGraphViewModelReview currentTrialGraph;
 
