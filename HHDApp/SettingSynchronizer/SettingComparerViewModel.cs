@@ -114,7 +114,7 @@ namespace HHDApp.SettingSynchronizer
             }
 
             HHDSettingOption settingReceived = HardwareSetting;
-            CustomSettingInterpreter.HandleSettingRecevied(ref settingReceived, payload);
+            CustomSettingInterpreter.HandleSettingReceived(ref settingReceived, payload);
             HardwareSetting = settingReceived;
         }
 

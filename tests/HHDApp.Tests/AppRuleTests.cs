@@ -83,7 +83,7 @@ namespace HHDApp.Tests
 
                 HHDSettingOption received = null;
                 CustomSettingInterpreter.HandleSettingNameReceived(ref received, CustomSettingInterpreter.CreatePayloadForName(setting));
-                CustomSettingInterpreter.HandleSettingRecevied(ref received, CustomSettingInterpreter.CreatePayloadForSetting(setting));
+                CustomSettingInterpreter.HandleSettingReceived(ref received, CustomSettingInterpreter.CreatePayloadForSetting(setting));
                 hhd.HardwareForceUnits = unitsBefore;
 
                 Assert.Equal(setting, received);

@@ -37,7 +37,7 @@ namespace HHDApp.Devices.SettingInterpreters
 			if (settingOption == null)
 			{
 				settingOption = new HHDSettingOption();
-				settingOption.SettingNumber = (int)customSettingNumber;
+				settingOption.SettingNumber = customSettingNumber;
 			}
 
 			settingOption.Name = settingName;
@@ -53,7 +53,7 @@ namespace HHDApp.Devices.SettingInterpreters
 		///  or null if a new instance should be created.
 		/// </param>
 		/// <param name="payload">The message payload</param>
-		public static void HandleSettingRecevied(ref HHDSettingOption settingOption, byte[] payload)
+		public static void HandleSettingReceived(ref HHDSettingOption settingOption, byte[] payload)
 		{
 			// Shorter payloads have no display bytes, and the display fields already stored in the
 			// setting are kept.
@@ -74,10 +74,9 @@ namespace HHDApp.Devices.SettingInterpreters
 			bool usesKg = InterpreterHelpers.GetBitFromByte(payload[2], 6);
 			bool usesMetronome = InterpreterHelpers.GetBitFromByte(payload[2], 8);
 
-			// The unit bits come from payload[1] bits 5 and 6, despite their names.
-			bool bit17 = InterpreterHelpers.GetBitFromByte(payload[1], 5);
-			bool bit18 = InterpreterHelpers.GetBitFromByte(payload[1], 6);
-			var forceUnitsFromHardware = InterpreterHelpers.ConvertBitsToForceUnits(bit17, bit18);
+			bool bit5 = InterpreterHelpers.GetBitFromByte(payload[1], 5);
+			bool bit6 = InterpreterHelpers.GetBitFromByte(payload[1], 6);
+			var forceUnitsFromHardware = InterpreterHelpers.ConvertBitsToForceUnits(bit5, bit6);
 			var forceUnitsForStoredData = forceUnitsFromHardware;
 			// When the kg bit is set, stored forces are converted using Kilopascals instead of the
 			// device's unit bits.
@@ -246,7 +245,7 @@ namespace HHDApp.Devices.SettingInterpreters
 			var testDuration = 0.0;
 			if (setting.TestDuration != null)
 			{
-				testDuration = (double)setting.TestDuration; ;
+				testDuration = (double)setting.TestDuration;
 			}
 
 			// Capped at 10 s, so 10 * 10 = 100 still fits in one byte.
