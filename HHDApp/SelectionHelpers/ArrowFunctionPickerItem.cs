@@ -11,14 +11,14 @@ namespace HHDApp.SelectionHelpers
         public ArrowFunctionPickerItem(bool isListPlaceholder, ArrowFunctionEnum arrowFunction)
             : base(isListPlaceholder)
         {
-            ArrrowFunction = arrowFunction;
+            ArrowFunction = arrowFunction;
         }
 
-        public ArrowFunctionEnum ArrrowFunction { get; }
+        public ArrowFunctionEnum ArrowFunction { get; }
 
         public override string ToString()
         {
-            return ArrowFunctionEnumHelper.GetHumanReadableStringForArrowFunction(ArrrowFunction);
+            return ArrowFunctionEnumHelper.GetHumanReadableStringForArrowFunction(ArrowFunction);
         }
 
         public override bool Equals(object obj)
@@ -27,7 +27,7 @@ namespace HHDApp.SelectionHelpers
             {
                 // A placeholder only equals another placeholder, in either order; otherwise the
                 // enum values are compared.
-                return IsListPlaceholder ? item.IsListPlaceholder : !item.IsListPlaceholder && ArrrowFunction == item.ArrrowFunction;
+                return IsListPlaceholder ? item.IsListPlaceholder : !item.IsListPlaceholder && ArrowFunction == item.ArrowFunction;
             }
 
             return false;
@@ -36,7 +36,7 @@ namespace HHDApp.SelectionHelpers
         public override int GetHashCode()
         {
             // Placeholders all hash to -1, in line with all of them being equal.
-            return IsListPlaceholder ? -1 : (int)ArrrowFunction;
+            return IsListPlaceholder ? -1 : (int)ArrowFunction;
         }
     }
 }

@@ -1091,7 +1091,7 @@ namespace HHDApp.Pages.SettingPage
                 ButtonOrientation = ButtonOrientationEnumHelper.GetDatabaseStringForButtonOrientation(SelectedButtonOrientation.ButtonOrientation),
                 SoundEnabled = DataHelpers.IntForBool(SoundEnabled),
                 PeakOnly = DataHelpers.IntForBool(PeakOnly),
-                ArrowFunction = ArrowFunctionEnumHelper.GetDatabaseStringForArrowFunction(SelectedArrowFunction.ArrrowFunction),
+                ArrowFunction = ArrowFunctionEnumHelper.GetDatabaseStringForArrowFunction(SelectedArrowFunction.ArrowFunction),
 
                 Modified = DataHelpers.ConvertToUnixTimestamp(DateTime.Now)
             };
