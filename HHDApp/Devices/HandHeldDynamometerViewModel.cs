@@ -475,7 +475,7 @@ namespace HHDApp.Devices
                         });
                     busyPopupShown = true;
 
-                    StoredDeviceId = StoredDeviceRepository.Instance.UpdateStoredDevice("HandHeldDynamometer", 
+                    StoredDeviceId = StoredDeviceRepository.Instance.UpdateStoredDevice(HandHeldDynamometerDeviceManager.DeviceTypeString, 
                         BluetoothDevice.Address, 
                         BluetoothDevice.Name);
                     
@@ -679,8 +679,8 @@ namespace HHDApp.Devices
 
         private void StartZeroFailTimer()
         {
-            // 0x64 = 100 ms per tick; with 50 ticks the zero is failed after about 5 seconds.
-            int intervalInMilliseconds = 0x64;
+            // 100 ms per tick; with 50 ticks the zero is failed after about 5 seconds.
+            int intervalInMilliseconds = 100;
             int ticksToWait = 50; // 5 seconds
             int currentTick = 1;
 
