@@ -18,12 +18,12 @@ namespace HHDApp.Export
 		{
 			// A trial that is neither type gets only the common rows below, so its block is
 			// shorter than the others.
-			var trialQuick = trial as TrialDownloadResultViewModel;
+			var downloadedTrial = trial as TrialDownloadResultViewModel;
 			var trialResult = trial as TrialResultViewModel;
-			if (trialQuick != null)
+			if (downloadedTrial != null)
 			{
-				rowList.Add(CreateItem("Test ID", trialQuick.TestNumber));
-				rowList.Add(CreateItem("Setting", trialQuick.SettingString));
+				rowList.Add(CreateItem("Test ID", downloadedTrial.TestNumber));
+				rowList.Add(CreateItem("Setting", downloadedTrial.SettingString));
 			}
 			else if (trialResult != null)
 			{
