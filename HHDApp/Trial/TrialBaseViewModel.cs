@@ -261,7 +261,7 @@ namespace HHDApp.Trial
             {
                 HHDTimeForcePoint curPoint = DataPoints[timeIndex];
 
-                return ((double)curPoint.ElapsedTimeSeconds).ToString(CultureInfo.InvariantCulture) + "," + ((double?)curPoint.ForcePounds).GetRoundedForceInUnits(forceUnits)?.ToString(CultureInfo.InvariantCulture);
+                return curPoint.ElapsedTimeSeconds.ToString(CultureInfo.InvariantCulture) + "," + ((double?)curPoint.ForcePounds).GetRoundedForceInUnits(forceUnits)?.ToString(CultureInfo.InvariantCulture);
             }
             else
             {
