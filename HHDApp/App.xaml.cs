@@ -46,7 +46,7 @@ namespace HHDApp
 
             // set custom information needed before customizing application
             ContactSupportTags.CommonTags = new System.Collections.Generic.List<LicContactSupport.SubmissionObject.CommonTags> {
-                LicContactSupport.SubmissionObject.CommonTags.MobileApp
+                (LicContactSupport.SubmissionObject.CommonTags)2
             };
             // Set before registration because menu pages read these tags when their view models
             // are created.

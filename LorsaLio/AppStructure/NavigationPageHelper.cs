@@ -38,14 +38,14 @@ namespace LorsaLio.AppStructure
         {
             try
             {
-                var nagivationPage = new NavigationPage(inPage)
+                var navigationPage = new NavigationPage(inPage)
                 {
                     BarBackgroundColor = barBackgroundColor,
                     BarTextColor = barTextColor
                 };
-                NavigationPage.SetHasNavigationBar(nagivationPage, true);
-                SharedSetup(nagivationPage);
-                return nagivationPage;
+                NavigationPage.SetHasNavigationBar(navigationPage, true);
+                SharedSetup(navigationPage);
+                return navigationPage;
             }
             catch (System.Exception e)
             {
@@ -62,10 +62,10 @@ namespace LorsaLio.AppStructure
         {
             try
             {
-                var nagivationPage = new NavigationPage(inPage);
-                NavigationPage.SetHasNavigationBar(nagivationPage, false);
-                SharedSetup(nagivationPage);
-                return nagivationPage;
+                var navigationPage = new NavigationPage(inPage);
+                NavigationPage.SetHasNavigationBar(navigationPage, false);
+                SharedSetup(navigationPage);
+                return navigationPage;
             }
             catch (System.Exception e)
             {
