@@ -534,8 +534,8 @@ namespace HHDApp.Devices
 
                     // The comparison runs after the units have been agreed, so differences caused
                     // only by units are not reported.
-                    var settingSyncronizationVm = new SettingSynchronizerViewModel();
-                    await settingSyncronizationVm.PopulateSettings();
+                    var synchronizerViewModel = new SettingSynchronizerViewModel();
+                    await synchronizerViewModel.PopulateSettings();
 
                     Device.BeginInvokeOnMainThread(
                         async () =>
@@ -545,7 +545,7 @@ namespace HHDApp.Devices
                         });
                     busyPopupShown = false;
 
-                    if (!settingSyncronizationVm.AreAppAndHardwareEqual)
+                    if (!synchronizerViewModel.AreAppAndHardwareEqual)
                     {
                         Device.BeginInvokeOnMainThread(
                         async () => 
@@ -555,7 +555,7 @@ namespace HHDApp.Devices
                             "Sync",
                             "Ignore"))
                             {
-                                await AppMainPageHelper.Instance.AppMainViewModelReference.Navigation.PushPopupAsync(ViewFactory.CreatePopupPage(settingSyncronizationVm));
+                                await AppMainPageHelper.Instance.AppMainViewModelReference.Navigation.PushPopupAsync(ViewFactory.CreatePopupPage(synchronizerViewModel));
                             }
                         });
                     }

@@ -19,7 +19,7 @@ namespace HHDApp.SettingSynchronizer
     public class SettingSynchronizerViewModel : LorsaLio.AppStructure.BaseViewModel
     {
         /// <summary>
-        /// Comparers shown to the view; replaced wholesale only at the end of PopulateSettings so
+        /// Comparers shown to the view; refilled only at the end of PopulateSettings so
         /// the UI never sees a half-filled list.
         /// </summary>
         private ObservableCollection<SettingComparerViewModel> settingComparers = new ObservableCollection<SettingComparerViewModel>();
